@@ -1,0 +1,15 @@
+using Cyronor.Base.Abstractions;
+
+namespace Cyronor.Methods.Conditions.Conditions.Simple
+{
+    /// <summary>
+    /// Always true, with no arguments.
+    /// </summary>
+    public class TrueCondition : ISimpleCondition
+    {
+        public bool Evaluate()
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Cyronor.Methods.Conditions.Tokens
+{
+    /// <summary>
+    /// Token for the and operator.
+    /// </summary>
+    public class AndToken : Token
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Cyronor.Methods.Conditions.Tokens
+{
+    /// <summary>
+    /// Token for an opening brace.
+    /// </summary>
+    public class BraceOpenToken : Token
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Cyronor.Methods.Conditions.Tokens
+{
+    /// <summary>
+    /// Token for a colon.
+    /// </summary>
+    public class ColonToken : Token
+    {
+    }
+}

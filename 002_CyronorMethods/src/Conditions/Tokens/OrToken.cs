@@ -1,0 +1,9 @@
+namespace Cyronor.Methods.Conditions.Tokens
+{
+    /// <summary>
+    /// Token for the or operator.
+    /// </summary>
+    public class OrToken : Token
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System.Windows;
+
+namespace DeskUpdate.UI.Views.Launcher
+{
+    public partial class LauncherView : Window
+    {
+        public LauncherView()
+        {
+            // Builds the XAML-defined window.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Cyronor.Base.Abstractions;
+using Refit;
+
+namespace Cyronor.RemoteData
+{
+    public class RemoteClientFactory : IRemoteClientFactory
+    {
+        /// <summary>
+        /// Builds a Refit proxy for interface T on top of the HTTP client supplied by the given
+        /// network client.
+        /// </summary>
+        public T CreateClientFor<T>(INetworkClient networkClient)
+        {
+            return RestService.For<T>(networkClient.GetHttpClient());
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Cyronor.Base.Abstractions
+{
+    public interface IDownloadedPackage
+    {
+        IBasePackage Package { get; }
+
+        IDuFile File { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Cyronor.Base.Abstractions
+{
+    public interface IDriverInstaller
+    {
+        Task<bool> DiInstallDriver(string fullInfPath);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Cyronor.Base.Abstractions
+{
+    public interface IDriverNode
+    {
+        string ProviderName { get; }
+
+        string DriverDate { get; }
+    }
+}

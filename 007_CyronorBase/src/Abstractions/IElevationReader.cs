@@ -1,0 +1,10 @@
+namespace Cyronor.Base.Abstractions
+{
+    /// <summary>
+    /// Reports whether the process runs with elevated rights.
+    /// </summary>
+    public interface IElevationReader
+    {
+        bool IsElevated();
+    }
+}

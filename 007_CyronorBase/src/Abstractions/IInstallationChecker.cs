@@ -1,0 +1,10 @@
+namespace Cyronor.Base.Abstractions
+{
+    /// <summary>
+    /// Reports whether the tool is installed.
+    /// </summary>
+    public interface IInstallationChecker
+    {
+        bool IsInstalled { get; }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace Cyronor.Base.Abstractions
+{
+    /// <summary>
+    /// Runs a process and returns its exit-code task plus live stdout and stderr streams.
+    /// </summary>
+    public interface IProcessHelper
+    {
+        (
+            Task<int> procesTask, IObservable<string> stdOutput, IObservable<string> errorOutput
+            ) Run(string fileName, string arguments, string workingFolder, Encoding outputEncoding = null,
+                Encoding errorEncoding = null);
+
+        /// <summary>
+        /// Starts a process without waiting for it or reading its output.
+        /// </summary>
+        void StartAndForget(string fileName, string arguments, string workingFolder);
+    }
+}

@@ -1,0 +1,23 @@
+namespace Cyronor.Base.CommonConfiguration
+{
+    /// <summary>
+    /// How scheduled scans are set up.
+    /// </summary>
+    public enum ScheduleScanType
+    {
+        ScheduleScanNone,
+        ScheduleScanInitial,
+        ScheduleScanDefault
+    }
+
+    /// <summary>
+    /// How the proxy is chosen.
+    /// </summary>
+    public enum ProxyType
+    {
+        NONE,
+        WINDOWS,
+        MANUAL,
+        AUTOCONFIG
+    }
+}
