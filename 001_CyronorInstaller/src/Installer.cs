@@ -50,7 +50,7 @@ namespace Cyronor.Installer
             var tcs = new TaskCompletionSource<MethodResult>();
 
             // Refused before any thread starts, so nothing is queued or installed on battery.
-            if (!_batteryStatusReader.IsBatteryStatusOk(BatteryStatusUsage.IgnoreBattery))
+            if (!_batteryStatusReader.IsBatteryStatusOk(BatteryStatusUsage.Install))
                 throw ErrorCodes.RunningOnBattery();
 
             // Start processing thread
@@ -86,7 +86,7 @@ namespace Cyronor.Installer
             {
                 _log.LogInformation("Installation thread has started");
 
-                var result = MethodResult.Unknown;
+                var result = MethodResult.NoReboot;
                 var exit = false;
                 var n = 0;
 

@@ -24,7 +24,7 @@ namespace Cyronor.Installer
         /// </summary>
         public IObservable<IInstallablePackage> LoadAndExtract(IEnumerable<IPackage> packages, Action<ProgressInfo, string> progressAction)
         {
-            return _extractor.Extract(_dataAccessSelector.PackageRepository.Load(packages,progressAction:progressAction));
+            return _extractor.Extract(_dataAccessSelector.PackageRepository.Load(packages, System.Threading.CancellationToken.None, progressAction:progressAction));
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Cyronor.Methods
             }
 
             /// <summary>
-            /// Always reports MethodResult.Nothing, so a run through this factory never asks for a
+            /// Always reports MethodResult.NoReboot, so a run through this factory never asks for a
             /// restart.
             /// </summary>
             public Task<MethodResult> Run(IInstallablePackage package)
@@ -44,7 +44,7 @@ namespace Cyronor.Methods
                 using (package.DirectoryName)
                 {
                     Console.WriteLine($"Running {_entry.Format()} at {package.DirectoryName}");
-                    return Task.FromResult<MethodResult>(MethodResult.Nothing);
+                    return Task.FromResult<MethodResult>(MethodResult.NoReboot);
                 }
             }
         }

@@ -67,7 +67,7 @@ namespace Cyronor.Methods
 
                     // Results are chained in order; with no methods, or when the condition fails,
                     // the result is Nothing.
-                    var result = MethodResult.Nothing;
+                    var result = MethodResult.NoReboot;
                     foreach (var it in _methods)
                     {
                         var methodResult = await it.Run(installablePackage).ConfigureAwait(false);
@@ -77,7 +77,7 @@ namespace Cyronor.Methods
                     return result;
                 }
 
-                return MethodResult.Nothing;
+                return MethodResult.NoReboot;
             }
         }
     }

@@ -217,7 +217,7 @@ namespace Cyronor.RemoteData
       {
         // Only a permitted logging status earns one retry. The cached clients are cleared so the
         // next ones are built with the new status in the X-PELVITIA-LOGGINGPERMITTED header.
-        if (await _highEncryptionLogReader.QueryStatus() == HighEncryptionLogStatus.Permitted)
+        if (await _highEncryptionLogReader.QueryStatus() == HighEncryptionLogStatus.Enabled)
         {
           _client = null;
           _networkClient = null;
@@ -248,7 +248,7 @@ namespace Cyronor.RemoteData
       }
       catch (ApiException ex) when (ex.StatusCode == (HttpStatusCode) 420)
       {
-        if (await _highEncryptionLogReader.QueryStatus() == HighEncryptionLogStatus.Permitted)
+        if (await _highEncryptionLogReader.QueryStatus() == HighEncryptionLogStatus.Enabled)
         {
           _client = null;
           _networkClient = null;
@@ -319,7 +319,7 @@ namespace Cyronor.RemoteData
     }
 
     /// <summary>
-    /// Only None and Basic are handled. Any other value rejects the download before a request is
+    /// Only Standard (no authentication) and Basic are handled. Any other value rejects the download before a request is
     /// sent.
     /// </summary>
     private async Task SetAuthentication(INetworkClient downloadClient, AuthenticationType authenticationType,
@@ -327,7 +327,7 @@ namespace Cyronor.RemoteData
     {
         switch (authenticationType)
         {
-          case AuthenticationType.None:
+          case AuthenticationType.Standard:
             break;
           case AuthenticationType.Basic:
             downloadClient.SetBasicAuthentication(userName, password);

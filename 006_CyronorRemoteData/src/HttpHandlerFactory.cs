@@ -33,14 +33,13 @@ namespace Cyronor.RemoteData
         case null:
           SetupProxy(ref handler, null, true, true);
           return;
-        case ProxyType.Automatic:
+        case ProxyType.WINDOWS:
           SetupProxy(ref handler, null, true, true);
           return;
-        case ProxyType.None:
+        case ProxyType.NONE:
           SetupProxy(ref handler, null, false, false);
           return;
-        case ProxyType.Manual:
-        case ProxyType.ManualWithCredentials:
+        case ProxyType.MANUAL:
           // Both manual modes require an address. Credentials are chosen by whether a user name is
           // present, not by which enum value was picked.
           if (_proxyOptions.ProxyAddress == null)

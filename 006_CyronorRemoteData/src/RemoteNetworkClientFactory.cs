@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Cyronor.Base.Abstractions;
+using IdentityModel.Client;
 
 using Microsoft.Extensions.Logging;
 

@@ -125,7 +125,7 @@ namespace Cyronor.RemoteData
                             CurrentPackageCaption = package.DisplayName,
                         };
                         progressAction(info, package.DisplayName);
-                    }), TaskType.PackageDownload, 0);
+                    }), TaskType.DownloadPackage, 0);
 
                     // Blocking on Result is acceptable here because this runs on the worker's own
                     // thread. A failure arrives wrapped in an AggregateException and ends the
@@ -241,22 +241,22 @@ namespace Cyronor.RemoteData
         {
             try
             {
-                progressObject.NotifyOnStatusChange(StatusChange.RetrieveFileFromWeb);
+                progressObject.NotifyOnStatusChange(StatusChange.Begining);
                 var cancelSource = new CancellationTokenSource();
 
                 var extension = retrieveSetup ? "exe" : "zip";
                 string filePath = Path.Combine(_repoFolder, "DeskUpdate_" + duDeskUpdate.Version + "." + extension);
                 IDuFile duFile = _fileSystem.CreateDuFile(filePath);
                 var packageSize = retrieveSetup ? duDeskUpdate.SetupPackageSize : duDeskUpdate.InstantPackageSize;
-                progressObject.NotifyOnStatusChange(StatusChange.StartRetrieveDeskupdateFile);
+                progressObject.NotifyOnStatusChange(StatusChange.EstablishingConnection);
                 // The stream request uses a fresh token that nobody cancels. The caller's token is
                 // only applied from the save step onward.
                 var downloadStream = await _downloadManager.DownloadDeskupdatePackageAsync(duDeskUpdate.Version, retrieveSetup, packageSize, cancelSource.Token);
-                progressObject.NotifyOnStatusChange(StatusChange.FinishRetrieveDeskupdateFile);
+                progressObject.NotifyOnStatusChange(StatusChange.Connected);
 
                 await duFile.SaveAsync(downloadStream, packageSize, progressObject, cancellationToken);
                 duFile.ThrowOnUnverifedPelvitiaSignature();
-                progressObject.NotifyOnStatusChange(StatusChange.FileRetrievalFinished);
+                progressObject.NotifyOnStatusChange(StatusChange.Finish);
 
                 return duFile;
             }
@@ -264,7 +264,7 @@ namespace Cyronor.RemoteData
             {
                 // A user-cancel error is turned into a cancelled task so that awaiting callers see
                 // an OperationCanceledException.
-                if (e.ErrorCode == ErrorCodes.UserCancelled.ErrorCode)
+                if (e.ErrorCode == ErrorCodes.EOperationCanceled)
                 {
                     return await Task.FromCanceled<IDuFile>(cancellationToken);
                 }

@@ -40,7 +40,7 @@ namespace Cyronor.Methods.LoggingMethods
 
             _logger.LogInformation($"Would run {file} {Parameter} in folder {package.DirectoryName.Name} (Logging only!)");
             // Always reports success, because nothing was executed that could fail.
-            return Task.FromResult(MethodResult.Success);
+            return Task.FromResult(MethodResult.NoReboot);
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace Cyronor.Methods.LoggingMethods
             // Values are quoted in the log so that empty or null settings remain visible.
             _logger.LogInformation($"Would run driver excludeFiles = '{ExcludeFiles}' filesOrPath = '{FilesOrPath}' (Logging only!)");
 
-            return Task.FromResult(MethodResult.Success);
+            return Task.FromResult(MethodResult.NoReboot);
         }
     }
 }

@@ -87,7 +87,7 @@ namespace Cyronor.Methods.Methods
 
                 // The restart request comes from the package flag, not from the exit code, so 3010
                 // alone does not ask for a restart.
-                return package.RebootAfter ? MethodResult.Reboot : MethodResult.Nothing;
+                return package.RebootAfter ? MethodResult.RebootRequired : MethodResult.NoReboot;
             }
             catch (DuException)
             {

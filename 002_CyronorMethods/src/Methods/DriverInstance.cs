@@ -84,7 +84,7 @@ namespace Cyronor.Methods.Methods
 
             _logger.LogInformation("Driver method completed successfully. needsReboot={needsReboot}", needsReboot);
 
-            return needsReboot ? MethodResult.Reboot : MethodResult.Nothing;
+            return needsReboot ? MethodResult.RebootRequired : MethodResult.NoReboot;
         }
 
         private IEnumerable<string> GetFileSystemEntriesNotEmpty(string folder, string pattern)

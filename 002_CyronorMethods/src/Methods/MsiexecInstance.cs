@@ -72,7 +72,7 @@ namespace Cyronor.Methods.Methods
                     s => _logger.LogDebug(s), s => _logger.LogDebug(s)).ConfigureAwait(false);
 
                 // The restart request follows the package flag only.
-                return package.RebootAfter ? MethodResult.Reboot : MethodResult.Nothing;
+                return package.RebootAfter ? MethodResult.RebootRequired : MethodResult.NoReboot;
             }
             catch (DuException)
             {

@@ -45,7 +45,7 @@ namespace Cyronor.Methods.Methods
                 this._logger.LogError($"File {this.File} not found");
             }
 
-            return Task.FromResult(MethodResult.Nothing);
+            return Task.FromResult(MethodResult.NoReboot);
         }
     }
 }

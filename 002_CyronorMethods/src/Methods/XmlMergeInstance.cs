@@ -43,7 +43,7 @@ namespace Cyronor.Methods.Methods
                 this._logger.LogError($"File {e.FileName} not found");
             }
 
-            return Task.FromResult(MethodResult.Nothing);
+            return Task.FromResult(MethodResult.NoReboot);
         }
 
         private static string PathChecker(string path, string workingDirectory)

@@ -10,8 +10,8 @@ namespace Cyronor.Base.Abstractions
     public interface IProcessHelper
     {
         (
-            Task<int> procesTask, IObservable<string> stdOutput, IObservable<string> errorOutput
-            ) Run(string fileName, string arguments, string workingFolder, Encoding outputEncoding = null,
+            Task<int> exitCode, IObservable<string> stdout, IObservable<string> stderr
+            ) Run(string prog, string arguments, string workingFolder, Encoding outputEncoding = null,
                 Encoding errorEncoding = null);
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace Cyronor.Base.Abstractions
     /// </summary>
     public interface IToolRunner
     {
-        Task<(int, string, string)> RunTool(string tool, string args, string workingDir = null,
+        Task<(int result, string output, string error)> RunTool(string tool, string args, string workingDir = null,
             System.Text.Encoding outputEncoding = null, System.Text.Encoding errorEncoding = null);
     }
 }

@@ -48,7 +48,6 @@ namespace Cyronor.Base.DataAdapter
                     (true, false) => new EvaluatedPackage(package, InstallationStatus.NotInstallable),
                     // conditions are met (when installing to non actual os e.g. do not install PCI driver pack if cd driver pack is installed) and package is already installed => no child packages
                     (true, true) => new EvaluatedPackage(package, InstallationStatus.AlreadyInstalled),
-                    _ => throw new System.Exception()
                 };
                 packages.Add(evaluatedPackage);
                 if (evaluatedPackage.Status == InstallationStatus.Installable)

@@ -268,6 +268,7 @@ namespace Cyronor.Base.Errors
 
       {EInvalidServerCertificate, (Cyronor.Base.Properties.Resources.EInvalidServerCertificate,   Cyronor.Base.Properties.Resources.EInvalidServerCertificateInfo) },
       {EFileTransferError,  (Cyronor.Base.Properties.Resources.EFileTransferError,   Cyronor.Base.Properties.Resources.EFileTransferErrorInfo) },
+      {EFileTransferException,  (Cyronor.Base.Properties.Resources.EFileTransferException,   Cyronor.Base.Properties.Resources.EFileTransferExceptionInfo) },
       {EOperationCanceled,          (Cyronor.Base.Properties.Resources.EOperationCanceled,   Cyronor.Base.Properties.Resources.EOperationCanceledInfo) },
 
       {EFailedFindSystemFromRemote,     (Cyronor.Base.Properties.Resources.EFailedFindSystemFromRemote,   Cyronor.Base.Properties.Resources.EFailedFindSystemFromRemoteInfo)  },

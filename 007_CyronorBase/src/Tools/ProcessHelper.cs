@@ -161,8 +161,8 @@ namespace Cyronor.Base.Tools
             }
 
             var file = _fileFinder.FindFile(
-                fileName: prog,
-                path: workingFolder
+                name: prog,
+                folder: workingFolder
             );
 
             // A null or empty result means the program could not be resolved.

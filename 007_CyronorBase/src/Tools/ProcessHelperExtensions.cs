@@ -181,7 +181,7 @@ namespace Cyronor.Base.Tools
                     return r;
                 }
 
-                throw ErrorCodes.InvalidReturnCode(prog: fileName, code: r);
+                throw ErrorCodes.InvalidReturnCode(fileName: fileName, retCode: r);
             }
         }
     }

@@ -25,7 +25,7 @@ namespace Cyronor.Base.Tools
                                what:
                                rebootAfterShutdown
                                    ? RestartOptions.Reboot
-                                   : RestartOptions.Shutdown,
+                                   : RestartOptions.ShutDown,
                                bForce: false
                 );
         }

@@ -25,7 +25,7 @@ namespace Cyronor.Base.Tools
                 case "false": return false;
                 case "0": return false;
                 default:
-                    throw ErrorCodes.IllegalBoolLiteral(literal: stringValue);
+                    throw ErrorCodes.IllegalBoolLiteral(value: stringValue);
             }
         }
 
@@ -45,7 +45,7 @@ namespace Cyronor.Base.Tools
         }
 
         public static DirectoryName ToDirectoryName(this string name) {
-            return new DirectoryName(@string: name);
+            return new DirectoryName(directoryName: name);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -124,5 +125,50 @@ namespace Cyronor.Base.Tools
     {
         public int LowPart;
         public int HighPart;
+    }
+
+    /// <summary>
+    /// Flags of newdev's DiInstallDriver.
+    /// </summary>
+    public enum DriverInstallFlags : uint
+    {
+        DriverInstallForce = 0x00000002,
+    }
+
+    /// <summary>
+    /// The trust data handed to WinVerifyTrust; the field order is the native layout.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct WINTRUST_DATA
+    {
+        public uint cbStruct;
+        public IntPtr pPolicyCallbackData;
+        public IntPtr pSIPClientData;
+        public UiChoice dwUIChoice;
+        public RevocationCheckFlags fdwRevocationChecks;
+        public UnionChoice dwUnionChoice;
+        public IntPtr pInfoStruct;
+        public StateAction dwStateAction;
+        public IntPtr hWVTStateData;
+        public IntPtr pwszURLReference;
+        public TrustProviderFlags dwProvFlags;
+        public UIContext dwUIContext;
+
+        public WINTRUST_DATA(WINTRUST_FILE_INFO fileInfo)
+        {
+            cbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_DATA));
+            pPolicyCallbackData = IntPtr.Zero;
+            pSIPClientData = IntPtr.Zero;
+            dwUIChoice = UiChoice.NoUI;
+            fdwRevocationChecks = RevocationCheckFlags.None;
+            dwUnionChoice = UnionChoice.File;
+            pInfoStruct = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)));
+            Marshal.StructureToPtr(fileInfo, pInfoStruct, false);
+            dwStateAction = StateAction.Ignore;
+            hWVTStateData = IntPtr.Zero;
+            pwszURLReference = IntPtr.Zero;
+            dwProvFlags = TrustProviderFlags.Safer;
+            dwUIContext = UIContext.Execute;
+        }
     }
 }
