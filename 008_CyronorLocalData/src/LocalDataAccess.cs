@@ -22,7 +22,7 @@ namespace Cyronor.LocalData
 
         public DataAccessType DataAccessType { get; } = DataAccessType.Local;
 
-        public LocalDataAccess(IDatabaseGenerator<DuDataDbContext> generator, ILogger<LocalDataAccess> log, string customer)
+        public LocalDataAccess(IDatabaseGenerator<DuDataDbContext> generator, ILogger<LocalDataAccess> log, string customer = null)
         {
             _ctxGenerator = generator;
             _log = log;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -43,11 +42,12 @@ namespace ducmd
                     @"%LOCALAPPDATA%\Pelvitia\DeskUpdate\Logs\DuCmd.log"
                 },
                 { "Serilog:Enrich:0", "FromLogContext" },
-                { "DUCMD:Web", "true" },
-                { "DUCMD:ServerUri", "https://update-server.example:4713/.." },
-                { "DUCMD:Project", @"..\project" },
-                { "DUCMD:ProjectDb", @"..\project\DU.DB" },
-                { "DUCMD:Proxy:AuthenticationType", "WINDOWS" },
+                { "DUCMD:Web", "false" },
+                { "DUCMD:RemoteDataSources:0:ServerUri", "https://update-server.example:4713/.." },
+                { "DUCMD:RemoteDataSources:0:Enabled", "true" },
+                { "DUCMD:LocalDataSources:0:ProjectFolder", @"%DU_APPFOLDER%\..\project" },
+                { "DUCMD:LocalDataSources:0:ProjectDb", @"%DU_APPFOLDER%\..\project\DU.DB" },
+                { "DUCMD:Proxy:ProxyType", "WINDOWS" },
             };
     
         static void Main(string[] args)
@@ -141,8 +141,8 @@ namespace ducmd
                     var executablePath = Path.Combine(AppFolder, "deskupdatenotifier.exe");
                     new AutomaticUpdateCheck(_services.BuildServiceProvider().GetRequiredService<ILogger<AutomaticUpdateCheck>>(), statusFile, executablePath).SetAutomaticUpdateCheck(
                         true, _options.ScheduleScan == ScheduleScanType.ManualTrue
-                            ? WebStatusDatHandling.WebTrue
-                            : WebStatusDatHandling.WebFalse);
+                            ? WebStatusDatHandling.Create
+                            : WebStatusDatHandling.Delete);
                     new TaskSchedulerManager(AppFolder).Write(_options.ScheduleInterval, true);
                     return;
                 }
@@ -260,14 +260,14 @@ namespace ducmd
         {
             if (!keepSettings)
             {
-                updateCheck.SetAutomaticUpdateCheck(false, WebStatusDatHandling.WebFalse);
+                updateCheck.SetAutomaticUpdateCheck(false, WebStatusDatHandling.Delete);
             }
 
             var schedulerManager = new TaskSchedulerManager(AppFolder);
             // The current schedule is read before it is overwritten, so the inactive state is
             // written over the real existing task.
             schedulerManager.Read();
-            schedulerManager.Write(AutoUpdateCheckInterval.AUC_INACTIVE, false);
+            schedulerManager.Write(AutoUpdateCheckInterval.Disabled, false);
             var runningProcesses = Process.GetProcessesByName("DeskUpdateNotifier");
             foreach (var process in runningProcesses)
             {
@@ -372,7 +372,7 @@ namespace ducmd
 
             builder.RegisterInstance(new InstanceChecker()).As<IInstanceChecker>();
           
-            builder.RegisterInstance(new AsyncProgressFactory(new X()))
+            builder.RegisterInstance(new AsyncProgressFactory(new LogEventPublisher()))
                 .As<IAsyncProgressFactory>();
 
 

@@ -7,7 +7,9 @@ namespace Cyronor.Base.CommonConfiguration
     {
         ScheduleScanNone,
         ScheduleScanInitial,
-        ScheduleScanDefault
+        ScheduleScanDefault,
+        ManualTrue,
+        ManualFalse
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ namespace Microsoft.CodeAnalysis
     using System;
 
     [AttributeUsage(
-        AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum, 
+        AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Interface | AttributeTargets.Delegate, 
         AllowMultiple = false)]
     internal sealed class EmbeddedAttribute : Attribute
     {

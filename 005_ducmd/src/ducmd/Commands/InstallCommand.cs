@@ -81,7 +81,7 @@ namespace ducmd.Commands {
 
             // Only an explicit NoRebootRequired counts as success without reboot. Any other
             // result, including failures, asks for a reboot and returns the reboot code.
-            if (result == Cyronor.Base.Abstractions.MethodResult.NoRebootRequired)
+            if (result == Cyronor.Base.Abstractions.MethodResult.NoReboot)
                 return _returnCodeOnNoReboot;
 
             // Called with true whether or not /arb was given; whatever HandleReboot decides is not

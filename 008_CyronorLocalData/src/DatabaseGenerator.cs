@@ -1,9 +1,8 @@
 using Cyronor.Base.Abstractions;
-using Cyronor.LocalData;
 using Microsoft.EntityFrameworkCore;
 using System.IO;
 
-namespace DeskUpdate.UI
+namespace Cyronor.LocalData
 {
     /// <summary>
     ///  This class will create a sqlLite db next to the cache folder, forked from the input file.
