@@ -74,10 +74,10 @@ namespace DeskUpdate.Tests
         public void Any_other_error_reaches_the_handler_and_exits_with_its_number()
         {
             using var ducmd = new Ducmd();
+            File.WriteAllText(ducmd.SettingsFile, "{ \"DUCMD\": { \"Culture\": \"no-such-culture-at-all\" } }");
             var (exitCode, _, error) = ducmd.Run("/list");
             Assert.Equal(Ducmd.ExitCodeOf(9099), exitCode);
             Assert.Contains("Error 9099: Internal error: ", error);
-            Assert.Contains("does not exist!", error);
         }
     }
 }

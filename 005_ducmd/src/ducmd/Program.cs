@@ -45,7 +45,7 @@ namespace ducmd
                 { "DUCMD:Web", "false" },
                 { "DUCMD:RemoteDataSources:0:ServerUri", "https://update-server.example:4713/.." },
                 { "DUCMD:RemoteDataSources:0:Enabled", "true" },
-                { "DUCMD:LocalDataSources:0:ProjectFolder", @"%DU_APPFOLDER%\..\project" },
+                { "DUCMD:LocalDataSources:0:ProjectFolder", @"%DU_APPFOLDER%\..\project\Packages" },
                 { "DUCMD:LocalDataSources:0:ProjectDb", @"%DU_APPFOLDER%\..\project\DU.DB" },
                 { "DUCMD:Proxy:ProxyType", "WINDOWS" },
             };
@@ -603,7 +603,7 @@ namespace ducmd
                 var projectDb = Environment.ExpandEnvironmentVariables(@lds.ProjectDb
                                                                        ?? @"%DU_APPFOLDER%\..\PROJECT\Du.db");
                 var projectFolder = Environment.ExpandEnvironmentVariables(@lds.ProjectFolder
-                                                                           ?? @"%DU_APPFOLDER%\..\PROJECT");
+                                                                           ?? @"%DU_APPFOLDER%\..\PROJECT\Packages");
                 if (!File.Exists(projectDb))
                 {
                     continue;
@@ -617,7 +617,7 @@ namespace ducmd
                                 ctx.Resolve<IDuFileFactory>(),
                                 ctx.Resolve<ISleeper>(),
                                 ctx.Resolve<ILogger<LocalPackageFinder>>(),
-                                options.CacheFolder, options.UseLocalCache), true, lds.DisplayName ?? lds.ProjectFolder ?? "?")
+                                Environment.ExpandEnvironmentVariables(options.CacheFolder), options.UseLocalCache), true, lds.DisplayName ?? lds.ProjectFolder ?? "?")
                     )
                     .AsSelf()
                     .SingleInstance();

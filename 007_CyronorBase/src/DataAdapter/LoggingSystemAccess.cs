@@ -22,6 +22,8 @@ namespace Cyronor.Base.DataAdapter
             _systemAccess = systemAccess;
             _fileName = fileName;
             _programState = new ProgramState();
+            // A run that ends before the writer's delay is over still leaves its state behind.
+            AppDomain.CurrentDomain.ProcessExit += (_, __) => WritePendingState();
         }
 
         readonly ILogger<LoggingSystemAccess> _log;
@@ -128,9 +130,14 @@ namespace Cyronor.Base.DataAdapter
 
         private void StateWriter()
         {
-            ProgramState state = null;
             // The delay lets a burst of reads go out as one file write holding the latest state.
             Thread.Sleep(TimeSpan.FromSeconds(10));
+            WritePendingState();
+        }
+
+        private void WritePendingState()
+        {
+            ProgramState state = null;
 
             _sema.WaitOne();
             try

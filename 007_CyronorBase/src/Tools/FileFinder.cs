@@ -70,7 +70,6 @@ namespace Cyronor.Base.Tools
 
             var path = Environment.GetEnvironmentVariable("PATH")
                 .Split(new[] {Path.PathSeparator}, StringSplitOptions.RemoveEmptyEntries)
-                .Select(it => it.ToUpperInvariant())
                 .ToArray();
             var paths = new string[path.Length + 1];
             paths[0] = folder ?? ".";

@@ -20,7 +20,7 @@ namespace Cyronor.Methods.Conditions.Conditions.Simple
         /// </summary>
         public bool Evaluate(string Key, string ValueName, string Value)
         {
-            var key = Path.Combine("HKEY_LOCAL_MACHINE", Key);
+            var key = "HKEY_LOCAL_MACHINE\\" + Key;
             var value = _systemAccess.GetValue(key, ValueName) as string;
 
             // A missing value gives null, which sorts before any non-null string, so the result is

@@ -25,8 +25,9 @@ namespace Cyronor.Methods.Conditions.Conditions.Simple
                 throw ErrorCodes.IllegalParameter(@is);
             }
 
-            var registryValue = Path.GetFileName(@is);
-            var registryPath = Path.GetDirectoryName(@is)?.TrimEnd('\\');
+            var separator = @is.LastIndexOf('\\');
+            var registryValue = @is.Substring(separator + 1);
+            var registryPath = separator < 0 ? null : @is.Substring(0, separator).TrimEnd('\\');
             return _systemAccess.GetValue(registryPath, registryValue) != null;
         }
 
