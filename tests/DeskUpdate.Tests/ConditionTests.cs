@@ -25,17 +25,23 @@ namespace DeskUpdate.Tests
             public string[] GetPCIIdList(string name) => throw ErrorCodes.UnknownPciIdList(name);
         }
 
+        private sealed class Devices : IHardwareScannerCache
+        {
+            public Devices(DeviceInfo[] devices) => HardwareInfo = Task.FromResult(new HardwareInfo { DeviceInfo = devices });
+            public Task<HardwareInfo> HardwareInfo { get; }
+        }
+
         /// <summary>
         /// The parser as both programs join it: every ISimpleCondition of the conditions assembly
         /// registered, SimpleConditionBuilder over them, and the live SystemAccess over a fixed
         /// system description.
         /// </summary>
-        internal static IConditionParser BuildParser(SystemInformationEx system)
+        internal static IConditionParser BuildParser(SystemInformationEx system, params DeviceInfo[] devices)
         {
             var builder = new ContainerBuilder();
             builder.RegisterGeneric(typeof(NullLogger<>)).As(typeof(ILogger<>));
             builder.RegisterInstance<ISystemAccess>(new SystemAccess(
-                new StaticSystemInformationReader(system), new RegistryAccess(), null));
+                new StaticSystemInformationReader(system), new RegistryAccess(), new Devices(devices)));
             builder.Register(ctx => new HardwareScanner(ctx.Resolve<ILogger<HardwareScanner>>(),
                 ctx.Resolve<ISystemAccess>(), false)).As<IHardwareScanner>();
             builder.RegisterInstance<IFileSystem>(new FileSystem(new DuFileFactory(NullLogger<DuFile>.Instance)));

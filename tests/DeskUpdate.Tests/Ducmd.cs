@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace DeskUpdate.Tests
 {
@@ -20,6 +21,28 @@ namespace DeskUpdate.Tests
         public Dictionary<string, string> Environment { get; } = new Dictionary<string, string>();
 
         public string SettingsFile => Path.Combine(AppFolder, "du.json");
+
+        /// <summary>
+        /// Makes the sample project in the application folder and gives the switches that name it.
+        /// </summary>
+        public string[] SampleProject()
+        {
+            var folder = Path.Combine(AppFolder, "project");
+            var db = global::SampleProject.Sample.Create(folder);
+            return new[] { "/projectdb", db, "/pkgfolder", Path.Combine(folder, "Packages") };
+        }
+
+        /// <summary>
+        /// Describes the machine as the sample machine changed by change, for the stand-ins.
+        /// </summary>
+        public void Machine(Action<JObject> change)
+        {
+            var machine = JObject.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "sample", "machine.json")));
+            change(machine);
+            var file = Path.Combine(AppFolder, "machine.json");
+            File.WriteAllText(file, machine.ToString());
+            Environment["DESKUPDATE_MACHINE"] = file;
+        }
 
         public (int ExitCode, string Output, string Error) Run(params string[] args)
         {

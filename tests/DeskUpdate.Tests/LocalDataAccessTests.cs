@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Cyronor.Base.Abstractions;
+using Cyronor.Base.DataModel;
+using Cyronor.LocalData;
+using Microsoft.Extensions.Logging.Abstractions;
+using SampleProject;
+using Xunit;
+
+namespace DeskUpdate.Tests
+{
+    public class LocalDataAccessTests
+    {
+        [Fact]
+        public async Task The_most_specific_matching_system_wins()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "lda-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var db = Sample.Create(folder);
+                using (var ctx = Sample.Open(db))
+                {
+                    var os = ctx.OperatingSystem.Single();
+                    var versioned = new DuOperatingSystem { Name = "W10", Architecture = "AMD64", Version = "22H2" };
+                    ctx.Systems.Add(new DuSystem { DuSystemId = Guid.NewGuid(), Board = Sample.Board, OperatingSystem = os, Manufacturer = "pelvitia", ProductName = "by manufacturer" });
+                    ctx.Systems.Add(new DuSystem { DuSystemId = Guid.NewGuid(), Board = Sample.Board, OperatingSystem = versioned, MarketingName = "Desk 100", ProductName = "by version" });
+                    ctx.Systems.Add(new DuSystem { DuSystemId = Guid.NewGuid(), Board = Sample.Board, OperatingSystem = versioned, Manufacturer = "Other", ProductName = "other maker" });
+                    ctx.SaveChanges();
+                }
+
+                var access = new LocalDataAccess(new DatabaseGenerator(db, Directory.CreateDirectory(Path.Combine(folder, "work", "cache")).FullName), NullLogger<LocalDataAccess>.Instance);
+                var info = new SystemInformationEx { Board = Sample.Board, OS = "W10", Architecture = "AMD64", Version = "22H2", Manufacturer = "Pelvitia", MarketingName = "Desk 100" };
+
+                Assert.Equal("by version", (await access.QuerySystemAsync(info)).ProductName);
+                info.Version = "21H2";
+                Assert.Equal("by manufacturer", (await access.QuerySystemAsync(info)).ProductName);
+                info.Architecture = "x86";
+                Assert.Null(await access.QuerySystemAsync(info));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
