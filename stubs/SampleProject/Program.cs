@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace SampleProject
 {
@@ -6,6 +7,11 @@ namespace SampleProject
     {
         private static int Main(string[] args)
         {
+            if (Path.GetFileNameWithoutExtension(typeof(Program).Assembly.Location).Equals("setup", StringComparison.OrdinalIgnoreCase))
+            {
+                return SampleSetup.Run(args);
+            }
+
             if (args.Length != 1)
             {
                 Console.Error.WriteLine("usage: SampleProject <folder>");

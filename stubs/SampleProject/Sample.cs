@@ -12,7 +12,8 @@ namespace SampleProject
 {
     /// <summary>
     /// The sample project: one Windows 10 system with the board of stubs/sample/machine.json and
-    /// its packages, written to &lt;folder&gt;/Du.db through DuDataDbContext.
+    /// its packages, written to &lt;folder&gt;/Du.db through DuDataDbContext, the signed package files in
+    /// &lt;folder&gt;/Packages, and &lt;folder&gt;/settings.xml, which the XML package changes.
     /// </summary>
     public static class Sample
     {
@@ -35,14 +36,40 @@ namespace SampleProject
                 ProductName = "Pelvitia Desk 100", Board = Board, OperatingSystem = os,
             };
             ctx.Systems.Add(system);
-            foreach (var package in Packages())
+            foreach (var package in Packages(folder))
             {
                 ctx.Packages.Add(package);
                 ctx.SystemPackageLink.Add(new DuSystemPackageLink { Package = package, System = system });
             }
 
             ctx.SaveChanges();
+            File.WriteAllText(Path.Combine(folder, "settings.xml"), "<settings><update>disabled</update></settings>");
+            MakePackages(Path.Combine(folder, "Packages"));
             return db;
+        }
+
+        /// <summary>
+        /// The package files: setup.exe is this program, which acts as a vendor's setup program
+        /// under that name (SampleSetup).
+        /// </summary>
+        public static void MakePackages(string packages)
+        {
+            var setup = File.ReadAllBytes(typeof(Sample).Assembly.Location);
+            Signing.MakePackage(Path.Combine(packages, "S0001.exe"), new Dictionary<string, byte[]> { ["setup.exe"] = setup });
+            Signing.MakePackage(Path.Combine(packages, "S0002.exe"), new Dictionary<string, byte[]>
+            {
+                ["driver/chipset.inf"] = Encoding.ASCII.GetBytes("[Version]\r\nSignature=\"$WINDOWS NT$\"\r\nProvider=Pelvitia\r\n" +
+                    "DriverVer=05/02/2023,10.1.1.44\r\n\r\n[Models]\r\n%SATA%=SATA_Install, PCI\\VEN_8086&DEV_A382\r\n"),
+                ["driver/readme.txt"] = Encoding.ASCII.GetBytes("Sample chipset driver"),
+            });
+            Signing.MakePackage(Path.Combine(packages, "S0004.exe"), new Dictionary<string, byte[]>
+            {
+                ["sample-runtime.msi"] = Encoding.ASCII.GetBytes("sample windows installer package"),
+            });
+            Signing.MakePackage(Path.Combine(packages, "S0005.exe"), new Dictionary<string, byte[]>
+            {
+                ["readme.txt"] = Encoding.ASCII.GetBytes("Changes the sample settings"),
+            });
         }
 
         public static DuDataDbContext Open(string db) => new DuDataDbContext(
@@ -61,16 +88,21 @@ namespace SampleProject
         public static string Methods(params (string Name, object Arguments)[] methods) => JsonConvert.SerializeObject(
             methods.Select((m, i) => new { Order = i + 1, m.Name, m.Arguments }));
 
-        private static IEnumerable<DuPackage> Packages()
+        private static IEnumerable<DuPackage> Packages(string folder)
         {
             yield return Package("S0001", 1001, "Sample Tool", "Application", "@true()",
                 @"@Registry_Key_Exists(@is:""HKEY_LOCAL_MACHINE\\SOFTWARE\\Pelvitia\\SampleTool\\Version"")",
-                Methods(("Application", new { File = "setup.exe", Parameter = "/S" })));
+                Methods(("Application", new { File = "setup.exe", Parameter = "SOFTWARE/Pelvitia/SampleTool Version 1.0.1001" })));
             yield return Package("S0002", 1002, "Sample Chipset Driver", "Driver",
                 @"@HW_Installed_List(@pciIdListRef:""chipset"")",
                 @"@Driver_Installed(@driverDate:""2023-01-01"", @pciIdListRef:""chipset"")",
                 Methods(("Driver", new { FilesOrPath = "driver", ExcludeFiles = "" })),
                 new { chipset = new[] { @"PCI\VEN_8086&DEV_A382" } });
+            yield return Package("S0004", 1004, "Sample Runtime", "Application", "@true()",
+                @"@Registry_Key_Exists(@is:""HKLM\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\sample-runtime\\DisplayName"")",
+                Methods(("Msiexec", new { File = "sample-runtime.msi", Quiet = "true", Norestart = "true" })));
+            yield return Package("S0005", 1005, "Sample Settings", "Application", "@true()", "@false()",
+                Methods(("XMLWrite", new { File = Path.Combine(folder, "settings.xml"), XPath = "/settings/update", Value = "enabled" })));
             yield return Package("S0003", 1003, "Tool For Another Board", "Application", @"@Board(@is:""X9yy-B"")",
                 "@false()", Methods(("Application", new { File = "setup.exe", Parameter = "" })));
         }

@@ -19,6 +19,7 @@ namespace Stubs
                 {
                     case "wmic": return Wmic.Run(args);
                     case "hwscan": return HardwareScan.Run(args);
+                    case "msiexec": return Msiexec.Run(args);
                     default:
                         Console.Error.WriteLine($"{name}: not a known stand-in");
                         return 1;

@@ -8,8 +8,13 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <strings.h>
 #include <unistd.h>
 #include <sys/utsname.h>
+#include <sys/wait.h>
+#include <spawn.h>
+
+extern char **environ;
 
 typedef struct {
     uint16_t wProcessorArchitecture;
@@ -102,4 +107,140 @@ int GetSystemPowerStatus(SYSTEM_POWER_STATUS *status)
     status->BatteryLifePercent = battery ? 50 : 255;
     status->BatteryLifeTime = status->BatteryFullLifeTime = 0xFFFFFFFF;
     return 1;
+}
+
+/* Appends one line to the file that the environment variable names; 0 when it names none. */
+static int record(const char *variable, const char *line)
+{
+    const char *path = getenv(variable);
+    FILE *f = path ? fopen(path, "a") : NULL;
+    if (!f) return 0;
+    fprintf(f, "%s\n", line);
+    fclose(f);
+    return 1;
+}
+
+/* UTF-16 (as CharSet.Unicode marshals) to UTF-8. */
+static void utf8(const uint16_t *text, char *out, size_t size)
+{
+    size_t n = 0;
+    for (; text && *text && n + 4 < size; text++) {
+        uint32_t c = *text;
+        if (c < 0x80) out[n++] = (char)c;
+        else if (c < 0x800) { out[n++] = (char)(0xC0 | c >> 6); out[n++] = (char)(0x80 | (c & 0x3F)); }
+        else { out[n++] = (char)(0xE0 | c >> 12); out[n++] = (char)(0x80 | (c >> 6 & 0x3F)); out[n++] = (char)(0x80 | (c & 0x3F)); }
+    }
+    out[n] = 0;
+}
+
+typedef struct {
+    uint32_t cbStruct;
+    const char *pcwszFilePath; /* LPTStr, which Mono marshals as UTF-8 */
+    void *hFile;
+    void *pgKnownSubject;
+} WINTRUST_FILE_INFO;
+
+typedef struct {
+    uint32_t cbStruct;
+    void *pPolicyCallbackData;
+    void *pSIPClientData;
+    uint32_t dwUIChoice;
+    uint32_t fdwRevocationChecks;
+    uint32_t dwUnionChoice;
+    WINTRUST_FILE_INFO *pFile;
+    uint32_t dwStateAction;
+    void *hWVTStateData;
+    void *pwszURLReference;
+    uint32_t dwProvFlags;
+    uint32_t dwUIContext;
+} WINTRUST_DATA;
+
+#define TRUST_E_SUBJECT_NOT_TRUSTED 0x800B0004u
+#define CERT_E_UNTRUSTEDROOT 0x800B0109u
+
+/*
+ * Wintrust: verifies the file's Authenticode signature and its chain with "osslsigncode verify"
+ * against the CA file that DESKUPDATE_TRUSTED_CA names; 0 only for a valid signature.
+ */
+uint32_t WinVerifyTrust(void *hwnd, void *action, WINTRUST_DATA *data)
+{
+    const char *ca = getenv("DESKUPDATE_TRUSTED_CA");
+    char *argv[] = { "osslsigncode", "verify", "-in", NULL, "-CAfile", NULL, NULL };
+    pid_t pid;
+    int status;
+    posix_spawn_file_actions_t actions;
+    if (!ca || !data || data->dwUnionChoice != 1 || !data->pFile || !data->pFile->pcwszFilePath)
+        return CERT_E_UNTRUSTEDROOT;
+    argv[3] = (char *)data->pFile->pcwszFilePath;
+    argv[5] = (char *)ca;
+    posix_spawn_file_actions_init(&actions);
+    posix_spawn_file_actions_addopen(&actions, 1, "/dev/null", 1, 0);
+    posix_spawn_file_actions_addopen(&actions, 2, "/dev/null", 1, 0);
+    status = posix_spawnp(&pid, "osslsigncode", &actions, NULL, argv, environ);
+    posix_spawn_file_actions_destroy(&actions);
+    if (status != 0 || waitpid(pid, &status, 0) < 0) return TRUST_E_SUBJECT_NOT_TRUSTED;
+    return WIFEXITED(status) && WEXITSTATUS(status) == 0 ? 0 : TRUST_E_SUBJECT_NOT_TRUSTED;
+}
+
+/*
+ * newdev: records the INF as installed in the driver store file that DESKUPDATE_DRIVER_STORE
+ * names. A reboot is needed when the INF asks for one (a line "Reboot" or "Restart").
+ */
+int DiInstallDriver(void *hwnd, const uint16_t *infPath, uint32_t flags, int *needReboot)
+{
+    char path[4096], line[512];
+    FILE *inf;
+    int reboot = 0;
+    utf8(infPath, path, sizeof path);
+    if (!(inf = fopen(path, "r"))) { last_error = 2; return 0; }
+    while (fgets(line, sizeof line, inf)) {
+        char *p = line;
+        while (*p == ' ' || *p == '\t') p++;
+        if (strncasecmp(p, "Reboot", 6) == 0 || strncasecmp(p, "Restart", 7) == 0) reboot = 1;
+    }
+    fclose(inf);
+    if (!record("DESKUPDATE_DRIVER_STORE", path)) { last_error = 5; return 0; }
+    if (needReboot) *needReboot = reboot;
+    return 1;
+}
+
+int DiInstallDriverW(void *hwnd, const uint16_t *infPath, uint32_t flags, int *needReboot)
+{
+    return DiInstallDriver(hwnd, infPath, flags, needReboot);
+}
+
+/* user32: records the shutdown or restart that was asked for; nothing is powered off. */
+int ExitWindowsEx(uint32_t flags, uint32_t reason)
+{
+    char line[64];
+    snprintf(line, sizeof line, "ExitWindowsEx %u", flags);
+    if (!record("DESKUPDATE_SHUTDOWN_LOG", line)) { last_error = 5; return 0; }
+    return 1;
+}
+
+/* advapi32: the process token and the shutdown privilege (LUID 19) it enables. */
+int OpenProcessToken(void *process, uint32_t access, void **token)
+{
+    *token = (void *)1;
+    return 1;
+}
+
+int LookupPrivilegeValueW(const uint16_t *system, const uint16_t *name, uint32_t *luid)
+{
+    char privilege[64];
+    utf8(name, privilege, sizeof privilege);
+    if (strcmp(privilege, "SeShutdownPrivilege") != 0) { last_error = 1313; return 0; }
+    luid[0] = 19;
+    luid[1] = 0;
+    return 1;
+}
+
+int LookupPrivilegeValue(const uint16_t *system, const uint16_t *name, uint32_t *luid)
+{
+    return LookupPrivilegeValueW(system, name, luid);
+}
+
+int AdjustTokenPrivileges(void *token, int disableAll, void *newState, uint32_t length, void *previous, void *returned)
+{
+    return token == (void *)1;
 }

@@ -48,11 +48,11 @@ namespace Cyronor.Methods.Methods
                 "Running " + fileName + " " + Parameter + " in folder " + package.DirectoryName.Name);
             try
             {
-                // An exception entry is looked up first by the uppercased variant id, then by the
-                // id as given. A folder holding dpinst.exe anywhere below it, or setup.exe with
+                // An exception entry is looked up first by the uppercased software pool id, then by
+                // the id as given. A folder holding dpinst.exe anywhere below it, or setup.exe with
                 // setup.ini at its top, also ignores the return code; those checks run only when
                 // the uppercased lookup did not set the flag.
-                if (_exceptions.TryGetValue(package.SoftwareVariantId.ToUpperInvariant(), out var exception) &&
+                if (_exceptions.TryGetValue($"{package.SoftwarePoolId}".ToUpperInvariant(), out var exception) &&
                     exception != null && exception.IgnoreReturnCode)
                 {
                     // This sets the property on this instance, so the setting stays for later runs
@@ -61,7 +61,7 @@ namespace Cyronor.Methods.Methods
                 }
                 else
                 {
-                    if (_exceptions.TryGetValue(package.SoftwareVariantId, out var e1) && e1 != null)
+                    if (_exceptions.TryGetValue($"{package.SoftwarePoolId}", out var e1) && e1 != null)
                     {
                         if (e1.IgnoreReturnCode) ignoreReturnCode = true;
                     }

@@ -52,14 +52,14 @@ namespace Cyronor.Methods.Methods
             {
                 // Same return code exception lookup as ApplicationInstance, without the folder
                 // checks for dpinst or setup files.
-                if (_exceptions.TryGetValue(package.SoftwareVariantId.ToUpperInvariant(), out var exception) &&
+                if (_exceptions.TryGetValue($"{package.SoftwarePoolId}".ToUpperInvariant(), out var exception) &&
                     exception != null && exception.IgnoreReturnCode)
                 {
                     ignoreReturnCode = true;
                 }
                 else
                 {
-                    if (_exceptions.TryGetValue(package.SoftwareVariantId, out var e1) && e1 != null)
+                    if (_exceptions.TryGetValue($"{package.SoftwarePoolId}", out var e1) && e1 != null)
                     {
                         if (e1.IgnoreReturnCode) ignoreReturnCode = true;
                     }

@@ -38,7 +38,7 @@ namespace Cyronor.Methods.Methods
             try
             {
                 var main = XDocument.Load(this.File);
-                tool.Run(main, XPath, Value);
+                tool.Run(main, XPath, Value).Save(this.File);
             }
             catch (FileNotFoundException)
             {

@@ -36,7 +36,7 @@ namespace Cyronor.Methods.Methods
 
                 var get = XDocument.Load(PathChecker(Add_Xml, package.DirectoryName.Name));
 
-                tool.Run(main, get);
+                tool.Run(main, get).Save(PathChecker(Main_Xml, package.DirectoryName.Name));
             }
             catch (FileNotFoundException e)
             {

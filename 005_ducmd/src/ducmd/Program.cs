@@ -535,8 +535,10 @@ namespace ducmd
             builder.Register(ctx => new FileFinder(ctx.Resolve<ILogger<FileFinder>>()))
                 .As<IFileFinder>().SingleInstance();
 
-            builder.Register(ctx => new MethodFactory(ctx.Resolve<ILoggerFactory>(),
-                    ctx.Resolve<IEnumerable<IMethodClass>>()))
+            // Logging only: every method entry, whatever its name, only prints what it would run.
+            builder.Register(ctx => options.UseLoggingOnlyMethods
+                    ? (IMethodFactory)new LoggingMethodFactory(ctx.Resolve<ILoggerFactory>())
+                    : new MethodFactory(ctx.Resolve<ILoggerFactory>(), ctx.Resolve<IEnumerable<IMethodClass>>()))
                 .As<IMethodFactory>().SingleInstance();
 
             builder.Register(ctx => new MethodBuilder(ctx.Resolve<IConditionParser>(),
