@@ -55,6 +55,13 @@ namespace Cyronor.RemoteData
 
             return Observable.Create<IDownloadedPackage>(x =>
             {  
+                // The listener is added before the worker starts, so the first subscriber sees
+                // every package.
+                lock (_lockObj)
+                {
+                    listeners.Add(x);
+                }
+
                 // The flag is set once and never reset, so this instance starts one worker thread
                 // in its whole lifetime. Calling Load again with other packages starts nothing
                 // new.
@@ -64,11 +71,6 @@ namespace Cyronor.RemoteData
                     {
                         this.Worker(packages, listeners, progressAction, cancellationToken);
                     }).Start();
-                }
-
-                lock (_lockObj)
-                {
-                    listeners.Add(x);
                 }
 
                 // Unsubscribing only detaches this observer. The download keeps running for the

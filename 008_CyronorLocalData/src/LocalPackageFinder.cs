@@ -44,16 +44,17 @@ namespace Cyronor.LocalData
 			var listeners = new List<IObserver<IDownloadedPackage>>();
 			return Observable.Create<IDownloadedPackage>(x =>
 			{
-				// Only the first subscription ever starts the worker thread. Later subscribers
-				// join the shared list and see only the items sent after they are added, so one
-				// arriving after completion gets nothing.
-				if (Interlocked.Exchange(ref _threadIsStarted, 1) == 0)
-				{
-					new Thread(() => Worker(packages, listeners, cancellationToken)).Start();
-				}
+				// Only the first subscription ever starts the worker thread, after its listener is
+				// added, so that the first subscriber sees every item. Later subscribers join the
+				// shared list and see only the items sent after they are added, so one arriving
+				// after completion gets nothing.
 				lock (_lockObj)
 				{
 					listeners.Add(x);
+				}
+				if (Interlocked.Exchange(ref _threadIsStarted, 1) == 0)
+				{
+					new Thread(() => Worker(packages, listeners, cancellationToken)).Start();
 				}
 				return Disposable.Create(() =>
 				{

@@ -8,11 +8,37 @@ using Newtonsoft.Json.Linq;
 namespace DeskUpdate.Tests
 {
     /// <summary>
+    /// The tests that run ducmd share the machine's registry, so they run one after another.
+    /// </summary>
+    [Xunit.CollectionDefinition("ducmd")]
+    public class DucmdCollection
+    {
+    }
+
+    /// <summary>
     /// Runs ducmd as its users do, through the start script, in an application folder of its own
     /// (DU_APPFOLDER) that holds its settings file.
     /// </summary>
     internal sealed class Ducmd : IDisposable
     {
+        public Ducmd()
+        {
+            Environment["DESKUPDATE_TRUSTED_CA"] = global::SampleProject.Signing.TrustedCa;
+            Environment["DUCMD_DUCMD__WaitOnError"] = "1";
+            ResetSampleRegistry();
+        }
+
+        /// <summary>
+        /// Removes what installing the sample packages writes to the registry.
+        /// </summary>
+        public static void ResetSampleRegistry()
+        {
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Pelvitia\SampleTool", false);
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\sample-runtime", false);
+        }
+
+        public string LocalAppData => Path.Combine(AppFolder, "localappdata");
+
         public static readonly string Root = FindRoot();
 
         public string AppFolder { get; } = Directory.CreateDirectory(
@@ -54,7 +80,7 @@ namespace DeskUpdate.Tests
             };
             start.Arguments = string.Join(" ", new[] { Path.Combine(Root, "stubs", "ducmd") }.Concat(args).Select(Quote));
             start.EnvironmentVariables["DU_APPFOLDER"] = AppFolder;
-            start.EnvironmentVariables["LOCALAPPDATA"] = Path.Combine(AppFolder, "localappdata");
+            start.EnvironmentVariables["LOCALAPPDATA"] = LocalAppData;
             foreach (var variable in Environment)
             {
                 start.EnvironmentVariables[variable.Key] = variable.Value;
@@ -72,7 +98,11 @@ namespace DeskUpdate.Tests
         /// </summary>
         public static int ExitCodeOf(int errorNumber) => errorNumber & 0xFF;
 
-        public void Dispose() => Directory.Delete(AppFolder, true);
+        public void Dispose()
+        {
+            Directory.Delete(AppFolder, true);
+            ResetSampleRegistry();
+        }
 
         private static string Quote(string arg) => "'" + arg.Replace("'", "'\\''") + "'";
 

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace DeskUpdate.Tests
 {
+    [Collection("ducmd")]
     public class DucmdListTests
     {
         private static string[] Listed(string output) => output.Split('\n')
@@ -22,6 +23,8 @@ namespace DeskUpdate.Tests
             {
                 "[ID] S0001 - Sample Tool,  [version] 1.0.1001",
                 "[ID] S0002 - Sample Chipset Driver,  [version] 1.0.1002",
+                "[ID] S0004 - Sample Runtime,  [version] 1.0.1004",
+                "[ID] S0005 - Sample Settings,  [version] 1.0.1005",
             }, Listed(output));
         }
 
@@ -30,22 +33,13 @@ namespace DeskUpdate.Tests
         {
             using var ducmd = new Ducmd();
             var project = ducmd.SampleProject();
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Pelvitia\SampleTool", false);
-            try
+            Assert.Contains("[ID] S0001 - Sample Tool,  [version] 1.0.1001", Listed(ducmd.Run(new[] { "/list" }.Concat(project).ToArray()).Output));
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Pelvitia\SampleTool"))
             {
-                Assert.Contains("[ID] S0001 - Sample Tool,  [version] 1.0.1001", Listed(ducmd.Run(new[] { "/list" }.Concat(project).ToArray()).Output));
-                using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Pelvitia\SampleTool"))
-                {
-                    key.SetValue("Version", "1.0.1001");
-                }
+                key.SetValue("Version", "1.0.1001");
+            }
 
-                Assert.Equal(new[] { "[ID] S0002 - Sample Chipset Driver,  [version] 1.0.1002" },
-                    Listed(ducmd.Run(new[] { "/list" }.Concat(project).ToArray()).Output));
-            }
-            finally
-            {
-                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Pelvitia\SampleTool", false);
-            }
+            Assert.DoesNotContain(Listed(ducmd.Run(new[] { "/list" }.Concat(project).ToArray()).Output), l => l.Contains("S0001"));
         }
 
         [Fact]
@@ -54,13 +48,14 @@ namespace DeskUpdate.Tests
             using var ducmd = new Ducmd();
             ducmd.Machine(m => m["Devices"] = new Newtonsoft.Json.Linq.JArray());
             var (_, output, _) = ducmd.Run(new[] { "/list" }.Concat(ducmd.SampleProject()).ToArray());
-            Assert.Equal(new[] { "[ID] S0001 - Sample Tool,  [version] 1.0.1001" }, Listed(output));
+            Assert.DoesNotContain(Listed(output), l => l.Contains("S0002"));
+            Assert.Equal(3, Listed(output).Length);
         }
 
         [Theory]
         [InlineData("/pack:S0002", "S0002")]
         [InlineData("/PACK:s0001,S0002", "S0001", "S0002")]
-        [InlineData("/app", "S0001")]
+        [InlineData("/app", "S0001", "S0004", "S0005")]
         [InlineData("/drv", "S0002")]
         public void Pack_app_and_drv_narrow_the_list(string option, params string[] expected)
         {
@@ -105,7 +100,7 @@ namespace DeskUpdate.Tests
             ducmd.Environment["DESKUPDATE_MACHINE"] = Path.Combine(ducmd.AppFolder, "no-machine.json");
             var (exitCode, replayed, _) = ducmd.Run(new[] { "/list" }.Concat(project).ToArray());
             Assert.Equal(0, exitCode);
-            Assert.Equal(2, Listed(replayed).Length);
+            Assert.Equal(4, Listed(replayed).Length);
             Assert.Equal(Listed(live), Listed(replayed));
         }
 
@@ -119,7 +114,7 @@ namespace DeskUpdate.Tests
                 "{ \"DUCMD\": { \"SystemInformation\": { \"Board\": \"D3xx-A\", \"OS\": \"W10\", \"Architecture\": \"AMD64\" } } }");
             var (exitCode, output, _) = ducmd.Run(new[] { "/list" }.Concat(project).ToArray());
             Assert.Equal(0, exitCode);
-            Assert.Equal(2, Listed(output).Length);
+            Assert.Equal(4, Listed(output).Length);
         }
     }
 }

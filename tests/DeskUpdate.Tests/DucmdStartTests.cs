@@ -4,6 +4,7 @@ using Xunit;
 
 namespace DeskUpdate.Tests
 {
+    [Collection("ducmd")]
     public class DucmdStartTests
     {
         [Theory]
