@@ -11,7 +11,9 @@ namespace Cyronor.RemoteData
         /// </summary>
         public T CreateClientFor<T>(INetworkClient networkClient)
         {
-            return RestService.For<T>(networkClient.GetHttpClient());
+            // Json.NET, as the data model's attributes ([JsonObject(IsReference = true)]) are written for.
+            return RestService.For<T>(networkClient.GetHttpClient(),
+                new RefitSettings(new NewtonsoftJsonContentSerializer()));
         }
     }
 }

@@ -42,9 +42,15 @@ namespace SampleProject
                 ctx.SystemPackageLink.Add(new DuSystemPackageLink { Package = package, System = system });
             }
 
-            ctx.SaveChanges();
             File.WriteAllText(Path.Combine(folder, "settings.xml"), "<settings><update>disabled</update></settings>");
             MakePackages(Path.Combine(folder, "Packages"));
+            foreach (var file in ctx.PackageFiles.Local)
+            {
+                var packageFile = new FileInfo(Path.Combine(folder, "Packages", file.FileName));
+                file.FileSize = packageFile.Exists ? packageFile.Length : 0;
+            }
+
+            ctx.SaveChanges();
             return db;
         }
 
