@@ -25,6 +25,7 @@ namespace DeskUpdate.Tests
         {
             Environment["DESKUPDATE_TRUSTED_CA"] = global::SampleProject.Signing.TrustedCa;
             Environment["DUCMD_DUCMD__WaitOnError"] = "1";
+            Environment["DUCMD_DUCMD__CacheFolder"] = Path.Combine(AppFolder, "work", "cache");
             ResetSampleRegistry();
         }
 
