@@ -12,11 +12,17 @@ namespace DeskUpdate.Tests
     {
         private static string[] Args(string[] project, params string[] args) => args.Concat(project).ToArray();
 
-        private static string SampleToolVersion() =>
-            Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Pelvitia\SampleTool")?.GetValue("Version") as string;
+        private static string SampleToolVersion()
+        {
+            using var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Pelvitia\SampleTool");
+            return key?.GetValue("Version") as string;
+        }
 
-        private static bool RuntimeInstalled() =>
-            Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\sample-runtime") != null;
+        internal static bool RuntimeInstalled()
+        {
+            using var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\sample-runtime");
+            return key != null;
+        }
 
         private static string DriverStore(Ducmd ducmd)
         {

@@ -26,8 +26,7 @@ namespace DeskUpdate.Tests
             return (ducmd, server);
         }
 
-        private static bool RuntimeInstalled() =>
-            Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\sample-runtime") != null;
+        private static bool RuntimeInstalled() => DucmdInstallTests.RuntimeInstalled();
 
         [Fact]
         public void List_web_lists_the_server_s_packages_for_this_machine()

@@ -126,7 +126,7 @@ namespace ducmd
                     return;
                 }
 
-                var statusFile = @$"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}\Pelvitia\Deskupdate\webstatus.dat";
+                var statusFile = @$"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}\Pelvitia\DeskUpdate\webstatus.dat";
                 if (_options.Uninstall || _options.StartInstallationUpdate)
                 {
                     var executablePath = Path.Combine(AppFolder, "deskupdatenotifier.exe");

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.IO;
 
 using Cyronor.Base.Abstractions;
+using Cyronor.Base.Errors;
 
 namespace Cyronor.Base.Tools
 {
@@ -53,7 +54,11 @@ namespace Cyronor.Base.Tools
                 _log.LogDebug($"DiInstallDriver: Installing {fullInfPath}");
 
                 if (!DiInstallDriver(IntPtr.Zero, fullInfPath, (uint) DriverInstallFlags.DriverInstallForce, out result))
-                    _log.LogDebug(string.Format("Failed to install {0} : {1}", fullInfPath, GetLastError()));
+                {
+                    var error = (int) GetLastError();
+                    _log.LogDebug(string.Format("Failed to install {0} : {1}", fullInfPath, error));
+                    throw ErrorCodes.DriverInstallationError(fullInfPath, error, new System.ComponentModel.Win32Exception(error).Message);
+                }
             }
 
             return result;
