@@ -7,9 +7,10 @@ namespace SampleProject
     {
         private static int Main(string[] args)
         {
-            if (Path.GetFileNameWithoutExtension(typeof(Program).Assembly.Location).Equals("setup", StringComparison.OrdinalIgnoreCase))
+            switch (Path.GetFileNameWithoutExtension(typeof(Program).Assembly.Location).ToLowerInvariant())
             {
-                return SampleSetup.Run(args);
+                case "setup": return SampleSetup.Run(args);
+                case "deskflash": return SampleDeskFlash.Run(args);
             }
 
             if (args.Length != 1)

@@ -21,6 +21,8 @@ namespace SampleProject
 
         public static readonly Guid SystemId = new Guid("6C1B7A52-6D8E-4B8B-9F7D-1C2A3B4C5D6E");
 
+        public static readonly Guid BiosSoftwareId = new Guid("3F2A9C4E-5B6D-4E7F-8A9B-0C1D2E3F4A5B");
+
         public static string Create(string folder)
         {
             Directory.CreateDirectory(Path.Combine(folder, "Packages"));
@@ -36,6 +38,12 @@ namespace SampleProject
                 ProductName = "Pelvitia Desk 100", Board = Board, OperatingSystem = os,
             };
             ctx.Systems.Add(system);
+            ctx.DeskFlashInstantPackages.Add(new DUDeskFlashInstantPackage
+            {
+                ID = Guid.NewGuid(), HardwareID = system.HardwareId, SoftwareID = BiosSoftwareId, System = system,
+                Name = "BIOS R1.22.0 for D3xx-A", VersionMajor = "1", VersionMinor = "22.0", CompressedFileExtension = "exe",
+                BuildDate = new DateTime(2023, 5, 2), BupInfoBuildDate = new DateTime(2023, 5, 2),
+            });
             foreach (var package in Packages(folder))
             {
                 ctx.Packages.Add(package);
@@ -48,6 +56,11 @@ namespace SampleProject
             {
                 var packageFile = new FileInfo(Path.Combine(folder, "Packages", file.FileName));
                 file.FileSize = packageFile.Exists ? packageFile.Length : 0;
+            }
+
+            foreach (var bios in ctx.DeskFlashInstantPackages.Local)
+            {
+                bios.CompressedSizeBytes = new FileInfo(Path.Combine(folder, "Packages", $"{bios.SoftwareID}.exe")).Length;
             }
 
             ctx.SaveChanges();
@@ -72,6 +85,7 @@ namespace SampleProject
             {
                 ["sample-runtime.msi"] = Encoding.ASCII.GetBytes("sample windows installer package"),
             });
+            MakeBiosPackage(Path.Combine(packages, $"{BiosSoftwareId}.exe"), true);
             Signing.MakePackage(Path.Combine(packages, "S0005.exe"), new Dictionary<string, byte[]>
             {
                 ["readme.txt"] = Encoding.ASCII.GetBytes("Changes the sample settings"),
@@ -93,6 +107,21 @@ namespace SampleProject
 
         public static string Methods(params (string Name, object Arguments)[] methods) => JsonConvert.SerializeObject(
             methods.Select((m, i) => new { Order = i + 1, m.Name, m.Arguments }));
+
+        /// <summary>
+        /// A BIOS package: the BIOS image and, with an updater, DeskFlash.exe (this program, which
+        /// acts as the flasher under that name).
+        /// </summary>
+        public static void MakeBiosPackage(string packageFile, bool withUpdater)
+        {
+            var files = new Dictionary<string, byte[]> { ["D3xx-A_R1.22.0.bin"] = Encoding.ASCII.GetBytes("sample BIOS image R1.22.0") };
+            if (withUpdater)
+            {
+                files["DeskFlash.exe"] = File.ReadAllBytes(typeof(Sample).Assembly.Location);
+            }
+
+            Signing.MakePackage(packageFile, files);
+        }
 
         private static IEnumerable<DuPackage> Packages(string folder)
         {

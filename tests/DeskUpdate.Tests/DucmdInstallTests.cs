@@ -39,7 +39,7 @@ namespace DeskUpdate.Tests
 
             Assert.Equal(0, exitCode);
             Assert.Contains("Installed S0001 - Sample Tool, ", output);
-            Assert.Contains("Installed S0005 - Sample Settings, 100% completed", output);
+            Assert.Contains("Installed  - BIOS R1.22.0 for D3xx-A, 100% completed", output);
             Assert.Contains("Installation completed", output);
             Assert.Equal("1.0.1001", SampleToolVersion());
             Assert.True(RuntimeInstalled());

@@ -25,6 +25,7 @@ namespace DeskUpdate.Tests
                 "[ID] S0002 - Sample Chipset Driver,  [version] 1.0.1002",
                 "[ID] S0004 - Sample Runtime,  [version] 1.0.1004",
                 "[ID] S0005 - Sample Settings,  [version] 1.0.1005",
+                "[ID] 0 - BIOS R1.22.0 for D3xx-A,  [version] 1.22.0",
             }, Listed(output));
         }
 
@@ -49,14 +50,14 @@ namespace DeskUpdate.Tests
             ducmd.Machine(m => m["Devices"] = new Newtonsoft.Json.Linq.JArray());
             var (_, output, _) = ducmd.Run(new[] { "/list" }.Concat(ducmd.SampleProject()).ToArray());
             Assert.DoesNotContain(Listed(output), l => l.Contains("S0002"));
-            Assert.Equal(3, Listed(output).Length);
+            Assert.Equal(4, Listed(output).Length);
         }
 
         [Theory]
         [InlineData("/pack:S0002", "S0002")]
         [InlineData("/PACK:s0001,S0002", "S0001", "S0002")]
         [InlineData("/app", "S0001", "S0004", "S0005")]
-        [InlineData("/drv", "S0002")]
+        [InlineData("/drv", "S0002", "0")]
         public void Pack_app_and_drv_narrow_the_list(string option, params string[] expected)
         {
             using var ducmd = new Ducmd();
@@ -100,7 +101,7 @@ namespace DeskUpdate.Tests
             ducmd.Environment["DESKUPDATE_MACHINE"] = Path.Combine(ducmd.AppFolder, "no-machine.json");
             var (exitCode, replayed, _) = ducmd.Run(new[] { "/list" }.Concat(project).ToArray());
             Assert.Equal(0, exitCode);
-            Assert.Equal(4, Listed(replayed).Length);
+            Assert.Equal(5, Listed(replayed).Length);
             Assert.Equal(Listed(live), Listed(replayed));
         }
 
@@ -114,7 +115,7 @@ namespace DeskUpdate.Tests
                 "{ \"DUCMD\": { \"SystemInformation\": { \"Board\": \"D3xx-A\", \"OS\": \"W10\", \"Architecture\": \"AMD64\" } } }");
             var (exitCode, output, _) = ducmd.Run(new[] { "/list" }.Concat(project).ToArray());
             Assert.Equal(0, exitCode);
-            Assert.Equal(4, Listed(output).Length);
+            Assert.Equal(5, Listed(output).Length);
         }
     }
 }

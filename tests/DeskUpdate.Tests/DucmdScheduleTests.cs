@@ -87,7 +87,7 @@ namespace DeskUpdate.Tests
             File.WriteAllBytes(WebStatus, new byte[] { 1 });
             Assert.Equal(0, _ducmd.Run("/scan", "/web", "/listfile", listFile).ExitCode);
             var ids = System.Xml.Linq.XDocument.Load(listFile).Descendants("Package").Select(p => (string)p.Attribute("ID"));
-            Assert.Equal(new[] { "S0001", "S0002", "S0004", "S0005" }, ids);
+            Assert.Equal(new[] { "S0001", "S0002", "S0004", "S0005", "" }, ids);
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace DeskUpdate.Tests
             {
                 var (exitCode, output, _) = ducmd.Run("/list", "/web");
                 Assert.Equal(0, exitCode);
-                Assert.Equal(new[] { "S0001", "S0002", "S0004", "S0005" },
+                Assert.Equal(new[] { "S0001", "S0002", "S0004", "S0005", "0" },
                     output.Split('\n').Where(l => l.Contains("[ID]")).Select(l => l.Trim().Split(' ')[1]));
                 Assert.Contains("GET /api/v1/systems/D3xx-A/W10/AMD64?", server.Log);
             }
