@@ -30,7 +30,7 @@ namespace DeskUpdate.UI
             Serilog.Log.Error(ex, "Unhandled exception");
             var duException = FindDuException(ex);
 
-            var v = Resources.ApplicationTitle;
+            var v = global::DeskUpdate.UI.Properties.Resources.ApplicationTitle;
             // When the window manager resolves to null, the error falls back to a plain message
             // box.
             var windowManager = Caliburn.Micro.IoC.Get<Caliburn.Micro.IWindowManager>();

@@ -57,11 +57,13 @@ namespace DeskUpdate.UI
             { $@"Serilog:WriteTo:0:Args:path", @"%LOCALAPPDATA%\Pelvitia\DeskUpdate\Logs\DuCmd.log" },
             { "Serilog:Enrich:0", "FromLogContext" },
             { "DUCMD:Web", "true" },
-            { "DUCMD:ServerUri", @"https://update-server.example:4713/.." },
-            { "DUCMD:Project", @"..\project"},
-            { "DUCMD:ProjectDb", @"..\project\DU.DB"},
+            { "DUCMD:RemoteDataSources:0:ServerUri", @"https://update-server.example:4713/.." },
+            { "DUCMD:RemoteDataSources:0:Enabled", "true" },
+            { "DUCMD:LocalDataSources:0:ProjectFolder", @"%DU_APPFOLDER%\..\project\Packages"},
+            { "DUCMD:LocalDataSources:0:ProjectDb", @"%DU_APPFOLDER%\..\project\DU.DB"},
             { "DUCMD:DebugDb", null },
-            { "DUCMD:Proxy:AuthenticationType", "WINDOWS"}
+            { "DUCMD:Proxy:ProxyType", "WINDOWS"},
+            { "DUCMD:StateFileName", @"%LOCALAPPDATA%\Pelvitia\DeskUpdate\state.json" }
 
 
         };
@@ -234,7 +236,7 @@ namespace DeskUpdate.UI
 
                 // UseCompatibleIds from configuration is passed straight to the scanner.
                 builder.Register(ctx => new HardwareScanner(ctx.Resolve<ILogger<HardwareScanner>>(), ctx.Resolve<ISystemAccess>(), _commonOptions.UseCompatibleIds)).As<IHardwareScanner>().SingleInstance();
-                builder.Register(ctx => new FileSystem(ctx.Resolve<IDuFileFactory>())).As<IFileSystem>();
+                builder.Register(ctx => new Cyronor.Base.Tools.FileSystem(ctx.Resolve<IDuFileFactory>())).As<IFileSystem>();
 
                 // The banner makes runs that use the logging-only method classes easy to spot in
                 // the log file.
@@ -471,8 +473,8 @@ namespace DeskUpdate.UI
                                                                     ctx.Resolve<ILogger<RemotePackageRepository>>(),
                                                                     ctx.Resolve<ISleeper>(),
                                                                     Environment.ExpandEnvironmentVariables(_commonOptions.CacheFolder)),
-                                                    isLocalDataSource: false,
-                                                    displayName: "Pelvitia Web Service")
+                                                    isLocal: false,
+                                                    displayText: "Pelvitia Web Service")
                        ).SingleInstance();
 
                 #endregion Remote Data
@@ -505,8 +507,8 @@ namespace DeskUpdate.UI
                                                                             ctx.Resolve<ILogger<LocalPackageFinder>>(),
                                                                             Environment.ExpandEnvironmentVariables(_commonOptions.CacheFolder),
                                                                             false),
-                                                            isLocalDataSource: true,
-                                                            displayName: lds.DisplayName))
+                                                            isLocal: true,
+                                                            displayText: lds.DisplayName))
                                .SingleInstance();
                     }
                 }

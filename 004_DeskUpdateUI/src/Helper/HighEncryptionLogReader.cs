@@ -44,7 +44,7 @@ namespace DeskUpdate.UI.Helper
         public async Task<HighEncryptionLogStatus> QueryStatus()
         {
             // Enabled and Disabled are returned without showing any dialog.
-            if (CurrentStatus == HighEncryptionLogStatus.Pending)
+            if (CurrentStatus == HighEncryptionLogStatus.Unknown)
             {
                 var result = await QueryUserConsent();
                 CurrentStatus = result ? HighEncryptionLogStatus.Enabled : HighEncryptionLogStatus.Disabled;

@@ -113,6 +113,7 @@ namespace DeskUpdate.UI.ViewModels
                     // start panel is shown and a warning is logged.
                     if (StartupAction == StartupAction.StartScanWeb && _isWebUpdateAllowed)
                     {
+                        _dataAccessSelector.SetAccess(_dataAccessSelector.SourceEntries.First(it => !it.IsLocal));
                         ActivatePanel(GetFactory<ScanProgressPanelViewModelFactory>()
                             .Create(_dataAccessSelector.DataAccess));
                     }
@@ -204,10 +205,12 @@ namespace DeskUpdate.UI.ViewModels
         public StartupAction StartupAction { get; private set; }
 
         /// <summary>
-        /// Hooks Finished before activation, so every panel reports back through PanelFinished.
+        /// Hooks Finished before activation, so every panel reports back through PanelFinished, and
+        /// once only, also when a shared panel is activated again.
         /// </summary>
         private void ActivatePanel(PanelViewModelBase panelViewModelBase)
         {
+            panelViewModelBase.Finished -= PanelFinished;
             panelViewModelBase.Finished += PanelFinished;
             ActivateItem(panelViewModelBase);
         }
@@ -257,7 +260,7 @@ namespace DeskUpdate.UI.ViewModels
                         // An up-to-date result reuses the reboot panel with S_OK, meaning no
                         // reboot is needed.
                         case ShowUpToDatePanelCommand _:
-                            ActivatePanel(GetFactory<RebootPanelViewModelFactory>().Create(MethodResult.S_OK));
+                            ActivatePanel(GetFactory<RebootPanelViewModelFactory>().Create(MethodResult.NoReboot));
                             break;
                     }
                     break;
@@ -322,7 +325,7 @@ namespace DeskUpdate.UI.ViewModels
                                 TryClose();
                             }
                             else if (showReboot.IsRebootAllowed &&
-                                     showReboot.RebootStatus == MethodResult.S_FALSE)
+                                     showReboot.RebootStatus == MethodResult.RebootRequired)
                             {
                                 _rebootManager.HandleReboot(true);
                                 TryClose();
@@ -345,11 +348,11 @@ namespace DeskUpdate.UI.ViewModels
                             // any other result calls HandleReboot(false).
                             switch (reboot.MethodResult)
                             {
-                                case MethodResult.S_OK:
+                                case MethodResult.NoReboot:
                                     // nothing to do
                                     break;
 
-                                case MethodResult.S_FALSE:
+                                case MethodResult.RebootRequired:
                                     _rebootManager.HandleReboot(true);
                                     break;
 
@@ -366,18 +369,17 @@ namespace DeskUpdate.UI.ViewModels
         }
 
         /// <summary>
-        /// ForceClose skips the active panel's check; with no active panel the callback is never
-        /// called.
+        /// ForceClose skips the active panel's check; with no active panel the window may close.
         /// </summary>
         public override void CanClose(Action<bool> callback)
         {
-            if (ForceClose)
+            if (ForceClose || ActiveItem == null)
             {
                 callback(true);
             }
             else
             {
-                ActiveItem?.CanClose(callback);
+                ActiveItem.CanClose(callback);
             }
         }
 
@@ -407,7 +409,7 @@ namespace DeskUpdate.UI.ViewModels
         /// </summary>
         public bool CheckProposeInstalled()
         {
-            if (_dataAccessSelector.DataAccessType != DataAccessType.Offline && _product.Result.IsInstalled && _proposeInstalledDialogViewModel.CanAsk)
+            if (_dataAccessSelector.DataAccessType != DataAccessType.Local && _product.Result.IsInstalled && _proposeInstalledDialogViewModel.CanAsk)
             {
                 if (_windowManager.ShowDialog(_proposeInstalledDialogViewModel) == true)
                 {

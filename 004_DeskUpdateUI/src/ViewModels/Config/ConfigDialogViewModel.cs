@@ -124,8 +124,8 @@ namespace DeskUpdate.UI.ViewModels.Config
             // failure here stops OK before notifiers are killed or the dialog closes.
             _automaticUpdateCheck.SetAutomaticUpdateCheck(_isAutoUpdateCheckEnabled,
                 _isAutoUpdateCheckEnabled
-                    ? WebStatusDatHandling.CreateWebStatusDatFile
-                    : WebStatusDatHandling.DeleteWebStatusDatFile);
+                    ? WebStatusDatHandling.Create
+                    : WebStatusDatHandling.Delete);
 
             _taskSchedulerManager.Write(_isAutoUpdateCheckEnabled ? Translate(SelectedInterval)
                 : Cyronor.Base.Abstractions.AutoUpdateCheckInterval.Disabled, true);

@@ -6,7 +6,7 @@ using System.Windows;
 using Cyronor.Base.Abstractions;
 using Cyronor.Base.Abstractions.Panels;
 using Cyronor.Base.Errors;
-using Cyronor.Base.Errors.ErrorCodes;
+using static Cyronor.Base.Errors.ErrorCodes;
 
 namespace DeskUpdate.UI.ViewModels.Panels.InstallationProgress
 {
@@ -210,7 +210,7 @@ namespace DeskUpdate.UI.ViewModels.Panels.InstallationProgress
 
                 // Starts at "0 of N" until the installer reports its first package, e.g. 0 of 3
                 // for three selected packages.
-                InstallationProgressText = String.Format(Properties.Resources.InstallationProgressPanel_InstallingPackageXofY, 0, _packagesToInstall.Count);
+                InstallationProgressText = String.Format(Properties.Resources.InstallationProgressPanel_InstallingPackageXofY, 0, _packagesToInstall.Count, "");
 
                 // The first callback drives the download bar and switches it from indeterminate to
                 // a real value on the first report; the second drives the install bar and the "X
@@ -225,7 +225,7 @@ namespace DeskUpdate.UI.ViewModels.Panels.InstallationProgress
                     ((progress, msg) =>
                         {
                             InstallProgress = progress.Progress;
-                            InstallationProgressText = String.Format(Properties.Resources.InstallationProgressPanel_InstallingPackageXofY, progress.CurrentPackageIndex, progress.TotalPackages);
+                            InstallationProgressText = String.Format(Properties.Resources.InstallationProgressPanel_InstallingPackageXofY, progress.CurrentPackageIndex, progress.TotalPackages, progress.CurrentPackageCaption);
                         }
                     ),
                     _cancellationTokenSource.Token);

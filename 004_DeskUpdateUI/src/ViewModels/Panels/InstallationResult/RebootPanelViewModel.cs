@@ -26,17 +26,17 @@ namespace DeskUpdate.UI.ViewModels.Panels.InstallationResult
             // set above, leaving the button text null.
             switch (mr)
             {
-                case MethodResult.Success:
+                case MethodResult.NoReboot:
                     _rebootText = Properties.Resources.UpToDatePanel_SystemUpToDateText;
                     _showSuccess = true;
                     _buttonText = Properties.Resources.UpToDatePanel_Button_Exit;
                     return;
-                case MethodResult.SuccessRebootAdvised:
+                case MethodResult.RebootRequired:
                     _rebootText = Properties.Resources.RebootPanel_Text;
                     _showSuccess = false;
                     _buttonText = Properties.Resources.RebootPanel_Button_Reboot;
                     break;
-                case MethodResult.SuccessRebootRequired:
+                case MethodResult.ShutdownRequired:
                     _rebootText = Properties.Resources.RebootPanel_Text;
                     _showSuccess = false;
                     _buttonText = Properties.Resources.RebootPanel_Button_Reboot;

@@ -4,8 +4,7 @@ using System.Windows;
 namespace DeskUpdate.UI.ViewModels.Panels.PendingOperation
 {
     /// <summary>
-    /// Panel asking whether to drop a pending installation; the resume action does nothing in this
-    /// class.
+    /// Panel asking whether to resume a pending installation with a new scan or to drop it.
     /// </summary>
     public sealed class PendingOperationPanelViewModel : Cyronor.Base.Abstractions.Panels.PanelViewModelBase
     {
@@ -19,6 +18,7 @@ namespace DeskUpdate.UI.ViewModels.Panels.PendingOperation
 
         public void ResumeInstallation()
         {
+            OnFinished(PanelCommand.StartScan);
         }
 
         /// <summary>

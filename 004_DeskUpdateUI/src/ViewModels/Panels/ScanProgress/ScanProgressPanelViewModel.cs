@@ -118,7 +118,7 @@ namespace DeskUpdate.UI.ViewModels.Panels.ScanProgress
                 // and Any() and the next panel each enumerate it again.
                 var packages =
                     (await _installablePackageReader.Read())
-                        .Select(it => new PackageEntry(it));
+                        .Select(it => new PackageEntry(it, null));
 
                 // check for cancel
                 if (_isCanceled)

@@ -18,7 +18,7 @@ namespace DeskUpdate.UI.ViewModels.Panels.ScanResult
         private readonly IPackageNode _package;
         private bool _isChecked;
         private string _packageFileName;
-        private readonly System.Action _changedCallback;
+        private System.Action _changedCallback;
 
         public PackageEntry(IPackageNode package, System.Action changedCallback)
         {
@@ -28,6 +28,14 @@ namespace DeskUpdate.UI.ViewModels.Panels.ScanResult
         }
 
         public IPackageNode Package => _package;
+
+        /// <summary>
+        /// The panel that shows the entry's check box hands on its callback here.
+        /// </summary>
+        public System.Action ChangedCallback
+        {
+            set => _changedCallback = value;
+        }
 
         public bool IsChecked
         {
@@ -104,6 +112,10 @@ namespace DeskUpdate.UI.ViewModels.Panels.ScanResult
                 .OrderBy(x => x.CriticalUpdateSortOrder)
                 .ThenBy(x => x.DisplayName)
                 .ToImmutableList();
+            foreach (var package in Packages)
+            {
+                package.ChangedCallback = OnCheckedChanged;
+            }
 
             DisplayName = Resources.ScanResultAdvancedPanel_Title;
         }

@@ -1,6 +1,7 @@
 using Cyronor.Base.Abstractions;
 using Cyronor.Base.Abstractions.Panels;
 using Cyronor.Base.DataModel;
+using Cyronor.Base.Tools;
 using DeskUpdate.UI.Properties;
 using System;
 using System.IO;
@@ -58,7 +59,7 @@ namespace DeskUpdate.UI.ViewModels.Panels.SelfUpdate
 
             // Progress events go to a publisher that drops them, so the download shows no
             // progress.
-            var ap = new AsyncProgressObject(new EventPublisher(), TaskType.Download, 0);
+            var ap = new AsyncProgressObject(new LogEventPublisher(), TaskType.DownloadPackage, 0);
 
             // A new token source is never cancelled, so the download cannot be aborted from here.
             var file = await _dataAccessSelector.PackageRepository.LoadDeskUpdateFileAsync(_duDeskUpdateVersionBase, true, ap, new CancellationTokenSource().Token);
