@@ -1,5 +1,6 @@
 using Cyronor.Base.DataModel;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Sqlite;
 using Microsoft.EntityFrameworkCore.Sqlite.Infrastructure.Internal;
 using System;
@@ -11,10 +12,18 @@ namespace Cyronor.LocalData
     public class DuDataDbContext : DbContext
     {
         /// <summary>
-        /// Decided from the database schema each time the model is built; false means the
+        /// Decided from the database schema of this context's database; false means the
         /// BuildNumber column is unmapped.
         /// </summary>
-        public bool UseBuildNumber { get; private set; }
+        public bool UseBuildNumber => Schema.UseBuildNumber;
+
+        /// <summary>
+        /// The schema probe's result, read once per context. EF Core builds the model once per
+        /// cache key, so the key holds it too (SchemaModelCacheKeyFactory).
+        /// </summary>
+        internal (bool UseSeverity, bool UseBuildNumber) Schema => _schema ??= ProbeSchema();
+
+        private (bool, bool)? _schema;
 
         public DuDataDbContext(DbContextOptions<DuDataDbContext> options) : 
             base(options)
@@ -34,12 +43,57 @@ namespace Cyronor.LocalData
             {
                 _connectionString = sqliteExtension.ConnectionString;
             }
+            optionsBuilder.ReplaceService<IModelCacheKeyFactory, SchemaModelCacheKeyFactory>();
             base.OnConfiguring(optionsBuilder);
         }
 
         override protected void OnModelCreating(ModelBuilder modelBuilder)
         {
+            var (useBuildNumber, UseBuildNumber) = Schema;
+
+            modelBuilder.Entity<DuMethodExpression>().HasKey(it => it.DuMethodExpressionId);
+            modelBuilder.Entity<DuSystem>().HasKey(s => s.DuSystemId);
+            modelBuilder.Entity<DuPackage>().HasKey(s => s.SoftwareVariantId);
+            modelBuilder.Entity<DuPackage>().HasOne<DuPackageFile>(s => s.File);
+            
+            // These fields are left out only when the Packages table lacks the newer columns, so
+            // queries don't select them.
+            if (!useBuildNumber)
+            {
+                modelBuilder.Entity<DuPackage>().Ignore(i => i.Severity);
+                modelBuilder.Entity<DuPackage>().Ignore(i => i.SeverityComment);
+            }
+
+            if (!UseBuildNumber)
+            {
+                modelBuilder.Entity<DuOperatingSystem>().Ignore(i => i.BuildNumber);
+            }
+
+            // Keys given by name must match an actual property on the entity, including its case.
+            modelBuilder.Entity<DuSystemPackageLink>().HasKey("Id");
+            modelBuilder.Entity<DUDeskFlashInstantPackage>().HasKey("ID");
+            modelBuilder.Entity<DUDeskFlashInstantPackageEx>().HasKey("ID");
+            // Customer is stored and read back in lower case, and a null value is written as an
+            // empty string.
+            modelBuilder.Entity<DUDeskFlashInstantPackageEx>().Property(it => it.Customer)
+                .HasConversion(t => t == null ? "" : t.ToLowerInvariant(), t => t.ToLowerInvariant());
+            modelBuilder.Entity<DuPackageFile>().HasKey(s => s.FileName);
+            
+            modelBuilder.Entity<DuSystemPackageLink>().HasOne(sc => sc.Package).WithMany(c => c.PackageLinks).HasForeignKey(x => x.SoftwareVariantId);
+            modelBuilder.Entity<DuOperatingSystem>().HasKey(os => os.OperatingSystemId);
+            modelBuilder.Entity<DuSystem>().HasMany(s => s.Packages).WithOne(pl => pl.System);
+            modelBuilder.Entity<DuSystem>().HasMany(s => s.BiosPackages).WithOne(bios => bios.System);
+            modelBuilder.Entity<DuSystem>().HasOne(s => s.OperatingSystem).WithMany(os => os.Systems).HasForeignKey(s => s.OperatingSystemId);
+            modelBuilder.Entity<DuPackage>().HasMany<DuMethodExpression>(p => p.Methods).WithOne(m => m.Package);
+            modelBuilder.Entity<DuDeskUpdateVersion>().HasKey(x => x.Id);
+            base.OnModelCreating(modelBuilder);
+        }
+
+        private (bool, bool) ProbeSchema()
+        {
             bool useBuildNumber = false;
+            bool UseBuildNumber;
+
             // Needs the connection string captured in OnConfiguring; options built without the
             // SQLite extension leave it null here.
             if (this.Database.IsSqlite())
@@ -93,42 +147,7 @@ namespace Cyronor.LocalData
                 UseBuildNumber = true;
             }
 
-            modelBuilder.Entity<DuMethodExpression>().HasKey(it => it.DuMethodExpressionId);
-            modelBuilder.Entity<DuSystem>().HasKey(s => s.DuSystemId);
-            modelBuilder.Entity<DuPackage>().HasKey(s => s.SoftwareVariantId);
-            modelBuilder.Entity<DuPackage>().HasOne<DuPackageFile>(s => s.File);
-            
-            // These fields are left out only when the Packages table lacks the newer columns, so
-            // queries don't select them.
-            if (!useBuildNumber)
-            {
-                modelBuilder.Entity<DuPackage>().Ignore(i => i.Severity);
-                modelBuilder.Entity<DuPackage>().Ignore(i => i.SeverityComment);
-            }
-
-            if (!UseBuildNumber)
-            {
-                modelBuilder.Entity<DuOperatingSystem>().Ignore(i => i.BuildNumber);
-            }
-
-            // Keys given by name must match an actual property on the entity, including its case.
-            modelBuilder.Entity<DuSystemPackageLink>().HasKey("Id");
-            modelBuilder.Entity<DUDeskFlashInstantPackage>().HasKey("ID");
-            modelBuilder.Entity<DUDeskFlashInstantPackageEx>().HasKey("ID");
-            // Customer is stored and read back in lower case, and a null value is written as an
-            // empty string.
-            modelBuilder.Entity<DUDeskFlashInstantPackageEx>().Property(it => it.Customer)
-                .HasConversion(t => t == null ? "" : t.ToLowerInvariant(), t => t.ToLowerInvariant());
-            modelBuilder.Entity<DuPackageFile>().HasKey(s => s.FileName);
-            
-            modelBuilder.Entity<DuSystemPackageLink>().HasOne(sc => sc.Package).WithMany(c => c.PackageLinks).HasForeignKey(x => x.SoftwareVariantId);
-            modelBuilder.Entity<DuOperatingSystem>().HasKey(os => os.OperatingSystemId);
-            modelBuilder.Entity<DuSystem>().HasMany(s => s.Packages).WithOne(pl => pl.System);
-            modelBuilder.Entity<DuSystem>().HasMany(s => s.BiosPackages).WithOne(bios => bios.System);
-            modelBuilder.Entity<DuSystem>().HasOne(s => s.OperatingSystem).WithMany(os => os.Systems).HasForeignKey(s => s.OperatingSystemId);
-            modelBuilder.Entity<DuPackage>().HasMany<DuMethodExpression>(p => p.Methods).WithOne(m => m.Package);
-            modelBuilder.Entity<DuDeskUpdateVersion>().HasKey(x => x.Id);
-            base.OnModelCreating(modelBuilder);
+            return (useBuildNumber, UseBuildNumber);
         }
 
         public DbSet<DuSystem> Systems { get; set; }
@@ -140,5 +159,15 @@ namespace Cyronor.LocalData
         public DbSet<DuMethodExpression> MethodExpressions { get; set; }
         public DbSet<DuDeskUpdateVersion> DeskUpdateVersions { get; set; }
         public DbSet<DuOperatingSystem> OperatingSystem { get; set; }
+    }
+
+    /// <summary>
+    /// Keys EF Core's model cache by the context type and its database's schema, so that databases
+    /// with and without the optional columns each get their own model in one process.
+    /// </summary>
+    internal class SchemaModelCacheKeyFactory : IModelCacheKeyFactory
+    {
+        public object Create(DbContext context) =>
+            context is DuDataDbContext du ? (object)(context.GetType(), du.Schema) : context.GetType();
     }
 }

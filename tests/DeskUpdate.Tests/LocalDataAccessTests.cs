@@ -27,11 +27,13 @@ namespace DeskUpdate.Tests
                     ctx.Systems.Add(new DuSystem { DuSystemId = Guid.NewGuid(), Board = Sample.Board, OperatingSystem = os, Manufacturer = "pelvitia", ProductName = "by manufacturer" });
                     ctx.Systems.Add(new DuSystem { DuSystemId = Guid.NewGuid(), Board = Sample.Board, OperatingSystem = versioned, MarketingName = "Desk 100", ProductName = "by version" });
                     ctx.Systems.Add(new DuSystem { DuSystemId = Guid.NewGuid(), Board = Sample.Board, OperatingSystem = versioned, Manufacturer = "Other", ProductName = "other maker" });
+                    ctx.Systems.Add(new DuSystem { DuSystemId = Guid.NewGuid(), Board = Sample.Board, ProductName = "other build",
+                        OperatingSystem = new DuOperatingSystem { Name = "W10", Architecture = "AMD64", BuildNumber = "22000" } });
                     ctx.SaveChanges();
                 }
 
                 var access = new LocalDataAccess(new DatabaseGenerator(db, Directory.CreateDirectory(Path.Combine(folder, "work", "cache")).FullName), NullLogger<LocalDataAccess>.Instance);
-                var info = new SystemInformationEx { Board = Sample.Board, OS = "W10", Architecture = "AMD64", Version = "22H2", Manufacturer = "Pelvitia", MarketingName = "Desk 100" };
+                var info = new SystemInformationEx { Board = Sample.Board, OS = "W10", Architecture = "AMD64", Version = "22H2", BuildNumber = "19045", Manufacturer = "Pelvitia", MarketingName = "Desk 100" };
 
                 Assert.Equal("by version", (await access.QuerySystemAsync(info)).ProductName);
                 info.Version = "21H2";

@@ -18,6 +18,7 @@ namespace DeskUpdate.Tests
     /// The rules of the web client: choosing the server, 404 and 420 answers, resumed downloads and
     /// the download's authentication, against a scripted server on 127.0.0.1.
     /// </summary>
+    [Collection("ducmd")]
     public class RemoteRuleTests : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();

@@ -31,6 +31,12 @@ namespace DeskUpdate.Tests
             {
                 System.Threading.Thread.Sleep(100);
             }
+
+            if (!Log.Contains("Listening"))
+            {
+                Dispose();
+                throw new InvalidOperationException("The update server did not start: " + Log);
+            }
         }
 
         public int Port { get; }
@@ -50,7 +56,11 @@ namespace DeskUpdate.Tests
 
         public void Dispose()
         {
-            _process.Kill();
+            if (!_process.HasExited)
+            {
+                _process.Kill();
+            }
+
             _process.WaitForExit();
         }
     }
