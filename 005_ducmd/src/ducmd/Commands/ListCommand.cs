@@ -37,9 +37,7 @@ namespace ducmd.Commands {
                 foreach (var item in filteredPackages) {
                     // Packages without an S3Id fall back to the software pool ID. A missing pool
                     // ID prints as 0, so several packages can share the key "0".
-                    string key = string.IsNullOrEmpty(item.S3Id)
-                        ? item.SoftwarePoolId.GetValueOrDefault().ToString()
-                        : item.S3Id;
+                    string key = PackageFilter.Key(item);
 
                     // The ID printed here is the value users pass to /pack.
                     await outStream.WriteLineAsync($"     [ID] {key} - {item.DisplayName},  [version] {item.Version}");
