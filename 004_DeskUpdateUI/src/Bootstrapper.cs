@@ -59,8 +59,6 @@ namespace DeskUpdate.UI
             { "DUCMD:Web", "true" },
             { "DUCMD:RemoteDataSources:0:ServerUri", @"https://update-server.example:4713/.." },
             { "DUCMD:RemoteDataSources:0:Enabled", "true" },
-            { "DUCMD:LocalDataSources:0:ProjectFolder", @"%DU_APPFOLDER%\..\project\Packages"},
-            { "DUCMD:LocalDataSources:0:ProjectDb", @"%DU_APPFOLDER%\..\project\DU.DB"},
             { "DUCMD:DebugDb", null },
             { "DUCMD:Proxy:ProxyType", "WINDOWS"},
             { "DUCMD:StateFileName", @"%LOCALAPPDATA%\Pelvitia\DeskUpdate\state.json" }

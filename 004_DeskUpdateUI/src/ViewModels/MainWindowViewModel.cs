@@ -24,6 +24,7 @@ namespace DeskUpdate.UI.ViewModels
 {
     public enum StartupAction
     {
+        None,
         StartScanWeb,
         ShowConfigDialog
     }

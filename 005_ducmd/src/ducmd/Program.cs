@@ -45,8 +45,6 @@ namespace ducmd
                 { "DUCMD:Web", "false" },
                 { "DUCMD:RemoteDataSources:0:ServerUri", "https://update-server.example:4713/.." },
                 { "DUCMD:RemoteDataSources:0:Enabled", "true" },
-                { "DUCMD:LocalDataSources:0:ProjectFolder", @"%DU_APPFOLDER%\..\project\Packages" },
-                { "DUCMD:LocalDataSources:0:ProjectDb", @"%DU_APPFOLDER%\..\project\DU.DB" },
                 { "DUCMD:Proxy:ProxyType", "WINDOWS" },
             };
     

@@ -81,6 +81,8 @@ namespace DeskUpdate.UI.ViewModels.Panels.Start
                 Text = Properties.Resources.StartPanel_Text_InternetOnly;
                 SelectedRepositorySource = RepositorySources.First(x => !x.IsLocal);
             }
+
+            NotifyOfPropertyChange(nameof(Text));
         }
     }
 }
