@@ -26,25 +26,32 @@ namespace SampleProject
         /// <summary>Signs as Pelvitia, but with a certificate that no trusted CA issued.</summary>
         public const string SelfSigned = "selfsigned";
 
+        // Test classes run side by side in one process; the first to come makes the keys while the
+        // others wait, so no one reads or writes a half-made folder.
+        private static readonly object CertificatesLock = new object();
+
         public static void MakeCertificates()
         {
-            if (File.Exists(Path.Combine(Folder, SelfSigned + ".pem")))
+            lock (CertificatesLock)
             {
-                return;
-            }
+                if (File.Exists(Path.Combine(Folder, SelfSigned + ".pem")))
+                {
+                    return;
+                }
 
-            Directory.CreateDirectory(Folder);
-            File.WriteAllText(Path.Combine(Folder, "codesign.cnf"), "extendedKeyUsage=codeSigning\nkeyUsage=digitalSignature\n");
-            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 3650 -subj \"/CN=DeskUpdate Test CA\" " +
-                "-addext basicConstraints=critical,CA:TRUE -addext keyUsage=critical,keyCertSign,cRLSign");
-            foreach (var (name, subject) in new[] { (Pelvitia, "/CN=Pelvitia Test Signing/O=Pelvitia"), (OtherVendor, "/CN=Other Vendor Signing/O=Other Vendor") })
-            {
-                Run("openssl", $"req -newkey rsa:2048 -nodes -keyout {name}.key -out {name}.csr -subj \"{subject}\"");
-                Run("openssl", $"x509 -req -in {name}.csr -CA ca.pem -CAkey ca.key -CAcreateserial -out {name}.pem -days 3650 -extfile codesign.cnf");
-            }
+                Directory.CreateDirectory(Folder);
+                File.WriteAllText(Path.Combine(Folder, "codesign.cnf"), "extendedKeyUsage=codeSigning\nkeyUsage=digitalSignature\n");
+                Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 3650 -subj \"/CN=DeskUpdate Test CA\" " +
+                    "-addext basicConstraints=critical,CA:TRUE -addext keyUsage=critical,keyCertSign,cRLSign");
+                foreach (var (name, subject) in new[] { (Pelvitia, "/CN=Pelvitia Test Signing/O=Pelvitia"), (OtherVendor, "/CN=Other Vendor Signing/O=Other Vendor") })
+                {
+                    Run("openssl", $"req -newkey rsa:2048 -nodes -keyout {name}.key -out {name}.csr -subj \"{subject}\"");
+                    Run("openssl", $"x509 -req -in {name}.csr -CA ca.pem -CAkey ca.key -CAcreateserial -out {name}.pem -days 3650 -extfile codesign.cnf");
+                }
 
-            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout {SelfSigned}.key -out {SelfSigned}.pem -days 3650 " +
-                "-subj \"/CN=Pelvitia Test Signing/O=Pelvitia\" -addext extendedKeyUsage=codeSigning");
+                Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout {SelfSigned}.key -out {SelfSigned}.pem -days 3650 " +
+                    "-subj \"/CN=Pelvitia Test Signing/O=Pelvitia\" -addext extendedKeyUsage=codeSigning");
+            }
         }
 
         /// <summary>
