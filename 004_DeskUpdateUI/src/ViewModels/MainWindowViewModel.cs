@@ -83,7 +83,7 @@ namespace DeskUpdate.UI.ViewModels
 
         /// <summary>
         /// Picks the first panel: pending operation, then a scan requested on the command line,
-        /// otherwise the start panel.
+        /// then the offer of the installed variant, otherwise the start panel.
         /// </summary>
         public async Task Init()
         {
@@ -125,7 +125,10 @@ namespace DeskUpdate.UI.ViewModels
                             _log.LogWarning("StartupAction was StartScanWeb, but web update is not allowed.");
                         }
 
-                        ActivatePanel(GetFactory<StartPanelViewModelFactory>().Create());
+                        if (!CheckProposeInstalled())
+                        {
+                            ActivatePanel(GetFactory<StartPanelViewModelFactory>().Create());
+                        }
                     }
                 }
             }
@@ -414,8 +417,10 @@ namespace DeskUpdate.UI.ViewModels
             {
                 if (_windowManager.ShowDialog(_proposeInstalledDialogViewModel) == true)
                 {
-                    var version =
-                        _dataAccessSelector.DataAccess.QueryForDeskUpdateVersionAsync(_productVersion.ToString()).GetAwaiter().GetResult();
+                    // Run off the UI thread's context: the query's continuations would otherwise wait
+                    // for the thread that this call blocks.
+                    var version = Task.Run(() =>
+                        _dataAccessSelector.DataAccess.QueryForDeskUpdateVersionAsync(_productVersion.ToString())).GetAwaiter().GetResult();
                     ActivatePanel(GetFactory<SelfUpdateProgressPanelViewModelFactory>().Create(version));
                     return true;
                 }
