@@ -21,6 +21,10 @@ namespace Cyronor.Installer
         private readonly BlockingCollection<IInstallablePackage> _packages;
         private ImmutableList<IObserver<InstallerProgress>> _listeners;
         private Thread _worker;
+        /// <summary>
+        /// The package source's error, which the worker ends its run with.
+        /// </summary>
+        private Exception _sourceError;
         private readonly IBatteryStatusReader _batteryStatusReader;
         /// <summary>
         /// Static, so it guards the one-instance flag across all instances as well as the worker
@@ -64,9 +68,10 @@ namespace Cyronor.Installer
                 _worker.Start();
             }
 
-            // Fill queue and signal processing thread
+            // Fill queue and signal processing thread; a source error also ends the adding, so the
+            // worker installs what is queued and then ends the run with that error.
             packages.Subscribe(ip => _packages.Add(ip, cancellationToken),
-                exception => tcs.SetException(exception),
+                exception => { _sourceError = exception; _packages.CompleteAdding(); },
                 () => _packages.CompleteAdding(), cancellationToken);
 
             // Listeners only receive events sent after they subscribe, so events raised before the
@@ -128,9 +133,12 @@ namespace Cyronor.Installer
                     catch (InvalidOperationException e)
                     {
                         // Take throws InvalidOperationException once adding is completed and the
-                        // queue is empty; that is the normal end of the run.
+                        // queue is empty; that is the normal end of the run, or the end with the
+                        // source's error.
                         if (_packages.Count == 0 && _packages.IsAddingCompleted)
                         {
+                            if (_sourceError != null)
+                                throw _sourceError;
                             OnNext(new InstallerCompleted(result));
                             OnCompleted();
                             tcs.SetResult(result);

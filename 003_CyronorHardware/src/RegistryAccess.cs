@@ -18,14 +18,14 @@ namespace Cyronor.Hardware
 
         RegistryKey OpenSubKey(string rootKey, string subKeyName, string view)
         {
-            return RegistryKey
-                .OpenBaseKey(RegistryHelper.ToRegistryHive(rootKey), RegistryHelper.TranslateRegistryView(view))
-                .OpenSubKey(subKeyName);
+            using (var baseKey = RegistryKey
+                .OpenBaseKey(RegistryHelper.ToRegistryHive(rootKey), RegistryHelper.TranslateRegistryView(view)))
+                return baseKey.OpenSubKey(subKeyName);
         }
 
         public object GetValue(string rootKey, string subKeyName, string valueName, string view)
         {
-            RegistryKey subKey = OpenSubKey(rootKey, subKeyName, view);
+            using RegistryKey subKey = OpenSubKey(rootKey, subKeyName, view);
             // Returns null both when the subkey is missing and when the value is missing.
             if (subKey == null) return null;
 

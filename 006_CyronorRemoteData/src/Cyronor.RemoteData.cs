@@ -45,18 +45,23 @@ namespace Cyronor.RemoteData
 
     /// <summary>
     /// Lazily creates one shared network client, with the semaphore stopping concurrent callers
-    /// from each building one. If the factory throws, the semaphore is never released and later
-    /// callers wait forever.
+    /// from each building one. If the factory throws, the semaphore is still released, so a later
+    /// caller tries again.
     /// </summary>
     private async Task<INetworkClient> GetNetworkClient()
     {
       await _networkSemaphore.WaitAsync();
-      if (_networkClient == null)
+      try
       {
-        _networkClient = await _networkClientFactory.CreateClient(_highEncryptionLogReader.CurrentStatus);
+        if (_networkClient == null)
+        {
+          _networkClient = await _networkClientFactory.CreateClient(_highEncryptionLogReader.CurrentStatus);
+        }
       }
-
-      _networkSemaphore.Release();
+      finally
+      {
+        _networkSemaphore.Release();
+      }
 
       return _networkClient;
     }
@@ -68,12 +73,17 @@ namespace Cyronor.RemoteData
     private async Task<IDownloadAccess> GetClient()
     {
       await _clientSemaphore.WaitAsync();
-      if (_client == null)
+      try
       {
-        _client = _remoteClientFactory.CreateClientFor<IDownloadAccess>(await NetworkClient);
+        if (_client == null)
+        {
+          _client = _remoteClientFactory.CreateClientFor<IDownloadAccess>(await NetworkClient);
+        }
       }
-
-      _clientSemaphore.Release();
+      finally
+      {
+        _clientSemaphore.Release();
+      }
 
       return _client;
     }
@@ -287,7 +297,8 @@ namespace Cyronor.RemoteData
         _logger.LogInformation("Trying to download " + downloadUrl.Url);
         var httpResult = await downloadClient.GetAsync(downloadUrl.Url, cancellationToken);
 
-        if (httpResult.StatusCode == HttpStatusCode.OK)
+        // A resumed download's range is answered with 206 Partial Content.
+        if (httpResult.StatusCode == HttpStatusCode.OK || httpResult.StatusCode == HttpStatusCode.PartialContent)
         {
           _logger.LogDebug("Download from " + downloadUrl.Url + " initiated successfully");
           return await httpResult.ReadAsStreamAsync();

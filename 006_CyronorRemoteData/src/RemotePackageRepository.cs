@@ -25,7 +25,6 @@ namespace Cyronor.RemoteData
         private readonly string _repoFolder;
         private readonly ISleeper _sleeper;
         private readonly object _lockObj = new object();
-        private int _threadIsStarted;
 
         public DataAccessType DataAccessType { get; }
 
@@ -46,12 +45,14 @@ namespace Cyronor.RemoteData
         }
 
         /// <summary>
-        /// Every subscription joins the same download run. Only the first subscriber starts the
-        /// worker thread, and later subscribers see only the packages that finish after they join.
+        /// Every subscription to one Load result joins the same download run. Only its first
+        /// subscriber starts the worker thread, and later subscribers see only the packages that
+        /// finish after they join.
         /// </summary>
         public IObservable<IDownloadedPackage> Load(IEnumerable<IBasePackage> packages, CancellationToken cancellationToken, Action<ProgressInfo, string> progressAction)
         {
             List<IObserver<IDownloadedPackage>> listeners = new List<IObserver<IDownloadedPackage>>();
+            int threadIsStarted = 0;
 
             return Observable.Create<IDownloadedPackage>(x =>
             {  
@@ -62,10 +63,9 @@ namespace Cyronor.RemoteData
                     listeners.Add(x);
                 }
 
-                // The flag is set once and never reset, so this instance starts one worker thread
-                // in its whole lifetime. Calling Load again with other packages starts nothing
-                // new.
-                if (Interlocked.Exchange(ref _threadIsStarted, 1) == 0)
+                // The flag belongs to this Load call, so each call starts one worker thread for
+                // its own packages.
+                if (Interlocked.Exchange(ref threadIsStarted, 1) == 0)
                 {
                     new Thread(() =>
                     {
@@ -154,7 +154,7 @@ namespace Cyronor.RemoteData
         {
             // Retries every 10 seconds. Because of the &&, giving up needs both the retry count to
             // be exhausted and the three-minute window to have passed, so whichever takes longer
-            // decides.
+            // decides. A cancelled download is not retried.
             int nRetry = 6;
             var endTime = DateTime.Now.AddMinutes(3);
             while (true)
@@ -163,7 +163,7 @@ namespace Cyronor.RemoteData
                 {
                     return await this.CompleteTransferDataAsync(package, progressObject, cancellationToken);
                 }
-                catch (Exception e)
+                catch (Exception e) when (!cancellationToken.IsCancellationRequested)
                 {
                     if (nRetry-- < 0 && endTime < DateTime.Now)
                     {
@@ -244,16 +244,12 @@ namespace Cyronor.RemoteData
             try
             {
                 progressObject.NotifyOnStatusChange(StatusChange.Begining);
-                var cancelSource = new CancellationTokenSource();
-
                 var extension = retrieveSetup ? "exe" : "zip";
                 string filePath = Path.Combine(_repoFolder, "DeskUpdate_" + duDeskUpdate.Version + "." + extension);
                 IDuFile duFile = _fileSystem.CreateDuFile(filePath);
                 var packageSize = retrieveSetup ? duDeskUpdate.SetupPackageSize : duDeskUpdate.InstantPackageSize;
                 progressObject.NotifyOnStatusChange(StatusChange.EstablishingConnection);
-                // The stream request uses a fresh token that nobody cancels. The caller's token is
-                // only applied from the save step onward.
-                var downloadStream = await _downloadManager.DownloadDeskupdatePackageAsync(duDeskUpdate.Version, retrieveSetup, packageSize, cancelSource.Token);
+                var downloadStream = await _downloadManager.DownloadDeskupdatePackageAsync(duDeskUpdate.Version, retrieveSetup, packageSize, cancellationToken);
                 progressObject.NotifyOnStatusChange(StatusChange.Connected);
 
                 await duFile.SaveAsync(downloadStream, packageSize, progressObject, cancellationToken);

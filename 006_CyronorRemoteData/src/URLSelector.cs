@@ -24,7 +24,7 @@ namespace Cyronor.RemoteData
         private RemoteDataSourceDescription[] _remoteDataSourceDescription;
         private string _dataServiceUrl;
 
-        private bool _urlFound;
+        private volatile bool _urlFound;
 
         private const string loadBalancerURL = "api/v1/loadbalancer";
 
@@ -50,7 +50,7 @@ namespace Cyronor.RemoteData
                 if (!_urlFound)
                 {
                     // A single signature-verifying handler is shared by every client created in
-                    // the loop.
+                    // the loop, and disposed after it.
                     var handler = new HttpClientHandlersPelvitiaSignatureVerify();
                     _httpHandlerFactory.SetupHandler(ref handler);
 
@@ -73,7 +73,7 @@ namespace Cyronor.RemoteData
 
                         try
                         {
-                            var client = new HttpClient(handler);
+                            using var client = new HttpClient(handler, false);
                             if (this._remoteDataSourceDescription[nAdminServicesUI].Enabled)
                             {
                                 _logger.LogInformation("Try to retrieve information from " + currentUrlString);
@@ -86,9 +86,10 @@ namespace Cyronor.RemoteData
                                 {
                                     if (!String.IsNullOrEmpty(loadBalancerContent.ServerUri))
                                     {
-                                        _urlFound = true;
                                         _dataServiceUrl = loadBalancerContent.ServerUri;
                                         _loggingRequired = loadBalancerContent.LoggingRequired;
+                                        // Set last: a caller that sees it without the lock reads the address.
+                                        _urlFound = true;
                                         _logger.LogInformation("Selected the following system: data=" + _dataServiceUrl);
                                         break;
                                     }
@@ -106,6 +107,8 @@ namespace Cyronor.RemoteData
                             _logger.LogInformation(ex, $"Exception occured when accessing server at index {nAdminServicesUI}: {currentUrlString}");
                         }
                     }
+
+                    handler.Dispose();
                 }
             }
             finally

@@ -210,10 +210,10 @@ namespace Cyronor.LocalData
                 {
                     // Smallest BIOS-id prefix test first: with smBiosVersion set, a package is
                     // kept only if VersionMajor starts with that version's first character or
-                    // VersionMinor is not an empty string. An empty smBiosVersion fails on
-                    // Substring(0, 1).
+                    // VersionMinor is not an empty string. An empty smBiosVersion keeps every
+                    // package, as a missing one does.
                     var sorted = (await GetOrderedBiosPackages(ctx, hardwareId, date)).Where(it =>
-                        smBiosVersion == null || it.VersionMajor?.StartsWith(smBiosVersion.Substring(0, 1)) == true || it.VersionMinor != "").ToArray();
+                        string.IsNullOrEmpty(smBiosVersion) || it.VersionMajor?.StartsWith(smBiosVersion.Substring(0, 1)) == true || it.VersionMinor != "").ToArray();
                     if (!sorted.Any()) return null;
                     var selected = sorted[0];
                     // Walks packages oldest-first by BuildDate and moves on whenever the currently

@@ -26,7 +26,6 @@ namespace Cyronor.LocalData
 		private readonly bool _useLocalCache;
 		public DataAccessType DataAccessType { get; } = DataAccessType.Local;
 		private readonly object _lockObj = new object();
-		private int _threadIsStarted;
 
 		public LocalPackageFinder(IFileSystem fileSystem, string repoFolder, IDuFileFactory duFileFactory, ISleeper sleeper, ILogger<LocalPackageFinder> log, string cacheFolder, bool useLocalCache)
 		{
@@ -42,17 +41,18 @@ namespace Cyronor.LocalData
 		public IObservable<IDownloadedPackage> Load(IEnumerable<IBasePackage> packages, CancellationToken cancellationToken, Action<ProgressInfo, string> progressAction)
 		{
 			var listeners = new List<IObserver<IDownloadedPackage>>();
+			var threadIsStarted = 0;
 			return Observable.Create<IDownloadedPackage>(x =>
 			{
-				// Only the first subscription ever starts the worker thread, after its listener is
-				// added, so that the first subscriber sees every item. Later subscribers join the
+				// Only the first subscription to this Load result starts its worker thread, after its
+				// listener is added, so that the first subscriber sees every item. Later subscribers join the
 				// shared list and see only the items sent after they are added, so one arriving
 				// after completion gets nothing.
 				lock (_lockObj)
 				{
 					listeners.Add(x);
 				}
-				if (Interlocked.Exchange(ref _threadIsStarted, 1) == 0)
+				if (Interlocked.Exchange(ref threadIsStarted, 1) == 0)
 				{
 					new Thread(() => Worker(packages, listeners, cancellationToken)).Start();
 				}

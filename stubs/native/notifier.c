@@ -15,5 +15,9 @@ int main(void)
         fprintf(f, "started %d\n", (int)getpid());
         fclose(f);
     }
+    /* Like the Windows program, it holds no console: the standard streams it was given close. */
+    fclose(stdin);
+    fclose(stdout);
+    fclose(stderr);
     for (;;) pause();
 }

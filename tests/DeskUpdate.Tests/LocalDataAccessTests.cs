@@ -1,9 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Cyronor.Base.Abstractions;
 using Cyronor.Base.DataModel;
+using Cyronor.Base.Tools;
 using Cyronor.LocalData;
 using Microsoft.Extensions.Logging.Abstractions;
 using SampleProject;
@@ -44,6 +47,17 @@ namespace DeskUpdate.Tests
             finally
             {
                 Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public async Task Each_load_of_the_package_finder_runs()
+        {
+            var files = new DuFileFactory(NullLogger<DuFile>.Instance);
+            var finder = new LocalPackageFinder(new FileSystem(files), Path.GetTempPath(), files, new Sleeper(), NullLogger<LocalPackageFinder>.Instance, null, false);
+            for (var i = 0; i < 2; i++)
+            {
+                Assert.Empty(await finder.Load(new IBasePackage[0], CancellationToken.None, null).ToList().Timeout(TimeSpan.FromSeconds(10)));
             }
         }
     }

@@ -128,6 +128,25 @@ namespace DeskUpdate.Tests
         }
 
         [Fact]
+        public async Task An_msi_file_whose_name_holds_a_space_is_installed()
+        {
+            const string product = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\sample runtime";
+            File.Copy(Path.Combine(Ducmd.Root, "stubs", "Stubs", "bin", "Debug", "net48", "msiexec.exe"), Path.Combine(_folder, "msiexec.exe"));
+            Write("sample runtime.msi", "sample windows installer package");
+            try
+            {
+                var method = Factory().Create(Entry("Msiexec", ("File", "sample runtime.msi"), ("Quiet", "true"), ("Norestart", "true")));
+                Assert.Equal(MethodResult.NoReboot, await method.Run(new Package(_folder, false)));
+                using var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(product);
+                Assert.Equal(Path.Combine(_folder, "sample runtime.msi"), key?.GetValue("InstallSource"));
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(product, false);
+            }
+        }
+
+        [Fact]
         public async Task Driver_patterns_take_a_folder_s_infs_less_the_excluded_files()
         {
             Write("driver/a.inf");
@@ -148,7 +167,7 @@ namespace DeskUpdate.Tests
         {
             Write("settings.xml", "<settings xmlns=\"urn:sample\"><update>off</update><server name=\"a\">1</server><server name=\"b\">2</server></settings>");
             Write("add.xml", "<settings xmlns=\"urn:sample\" xmlns:fts=\"http://xmlmerge.example/ns/xmlmerge\">" +
-                "<server name=\"b\" fts:op=\"delete\"/><proxy>none</proxy><update>daily</update></settings>");
+                "<server name=\"b\" fts:op=\"delete\"/><server name=\"c\" fts:op=\"delete\"/><proxy>none</proxy><update>daily</update></settings>");
             var target = Path.Combine(_folder, "settings.xml");
 
             await Factory().Create(Entry("XMLWrite", ("File", "settings.xml"), ("XPath", "/ftsdef:settings/ftsdef:server[@name='a']"), ("Value", "9")))

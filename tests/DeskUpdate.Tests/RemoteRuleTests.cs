@@ -2,11 +2,14 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
+using System.Reactive.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Cyronor.Base.Abstractions;
 using Cyronor.Base.CommonConfiguration;
+using Cyronor.Base.DataAdapter;
+using Cyronor.Base.DataModel;
 using Cyronor.Base.Tools;
 using Cyronor.RemoteData;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -128,9 +131,37 @@ namespace DeskUpdate.Tests
         {
             _answer = r => r.Url.AbsolutePath.Contains("packageurl")
                 ? (200, "{\"FileName\":\"p.exe\",\"Url\":\"files/p.exe\",\"AuthenticationType\":0}")
-                : (200, "rest");
+                : (206, "rest");
             using var stream = await Downloads(new LogReader()).DownloadPackageAsync("S0001", CancellationToken.None, 1000, 100);
+            Assert.Equal("rest", new StreamReader(stream).ReadToEnd());
             Assert.Contains(_requests.ToArray(), r => r.StartsWith("/files/p.exe auth= range=bytes=100-1000 "));
+        }
+
+        [Fact]
+        public async Task Each_load_downloads_its_packages_and_a_cancelled_download_is_not_retried()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "repository-" + Guid.NewGuid().ToString("N"));
+            var repository = new RemotePackageRepository(new FileSystem(new DuFileFactory(NullLogger<DuFile>.Instance)),
+                Downloads(new LogReader()), NullLogger<RemotePackageRepository>.Instance, new Sleeper(), folder);
+            for (var i = 0; i < 2; i++)
+            {
+                Assert.Empty(await repository.Load(new IBasePackage[0], CancellationToken.None, (p, s) => { }).ToList().Timeout(TimeSpan.FromSeconds(10)));
+            }
+
+            using var cancel = new CancellationTokenSource();
+            _answer = r =>
+            {
+                if (r.Url.AbsolutePath.Contains("biospackageurl"))
+                    return (200, "{\"FileName\":\"b.exe\",\"Url\":\"files/b.exe\",\"AuthenticationType\":0}");
+                cancel.Cancel();
+                return (500, "");
+            };
+            var bios = new BiosPackage(new DUDeskFlashInstantPackage { SoftwareID = Guid.NewGuid(), CompressedFileExtension = "exe", CompressedSizeBytes = 100 }, null);
+            var error = await Assert.ThrowsAsync<AggregateException>(async () =>
+                await repository.Load(new IBasePackage[] { bios }, cancel.Token, (p, s) => { }).ToList().Timeout(TimeSpan.FromSeconds(30)));
+            Assert.IsType<DuException>(error.InnerException);
+            Assert.Single(_requests, r => r.StartsWith("/files/b.exe "));
+            Directory.Delete(folder, true);
         }
 
         [Fact]

@@ -43,9 +43,9 @@ namespace Cyronor.Methods.Methods
                 throw new ArgumentNullException(nameof(package));
 
             var fileName = "msiexec.exe";
-            // File goes into the command line without quotes, so a path containing spaces is split
-            // into separate arguments.
-            _parameters = $"/i {this.File}" + (this.Quiet ? " /quiet" : "") + (this.Norestart ? " /norestart" : "");
+            // File goes into the command line in quotes, so a path containing spaces stays one
+            // argument.
+            _parameters = $"/i \"{this.File}\"" + (this.Quiet ? " /quiet" : "") + (this.Norestart ? " /norestart" : "");
             _logger.LogInformation("Running " + fileName + " " + _parameters + " in folder " +
                                    package.DirectoryName.Name);
             try

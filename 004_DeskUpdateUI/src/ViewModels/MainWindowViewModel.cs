@@ -202,9 +202,9 @@ namespace DeskUpdate.UI.ViewModels
         public bool ForceClose { get; internal set; }
 
         /// <summary>
-        /// Blocks on the system information task, and assumes it finished with a non-null result.
+        /// Blocks on the system information task; without system information it is hidden.
         /// </summary>
-        public bool IsConfigButtonVisible => _product.Result.IsInstalled;
+        public bool IsConfigButtonVisible => _product.Result?.IsInstalled == true;
 
         public StartupAction StartupAction { get; private set; }
 
@@ -413,7 +413,7 @@ namespace DeskUpdate.UI.ViewModels
         /// </summary>
         public bool CheckProposeInstalled()
         {
-            if (_dataAccessSelector.DataAccessType != DataAccessType.Local && _product.Result.IsInstalled && _proposeInstalledDialogViewModel.CanAsk)
+            if (_dataAccessSelector.DataAccessType != DataAccessType.Local && _product.Result?.IsInstalled == true && _proposeInstalledDialogViewModel.CanAsk)
             {
                 if (_windowManager.ShowDialog(_proposeInstalledDialogViewModel) == true)
                 {

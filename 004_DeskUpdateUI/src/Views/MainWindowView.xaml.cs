@@ -14,10 +14,11 @@ namespace DeskUpdate.UI.Views
 
             // Reads the DPI of the screen device context, since WPF sizes are in 96-per-inch
             // units.
-            var g = Graphics.FromHwnd(IntPtr.Zero);
+            using var g = Graphics.FromHwnd(IntPtr.Zero);
             var desktop = g.GetHdc();
             var LogicalPixelsX = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSX);
             var LogicalPixelsY = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
+            g.ReleaseHdc(desktop);
 
             // Turns WPF units into physical pixels; at 144 DPI a MinWidth of 800 gives 800 * 144 /
             // 96 = 1200.

@@ -37,7 +37,8 @@ namespace Cyronor.Base.DataAdapter
         readonly ProgramState _programState;
 
         /// <summary>
-        /// Static, so the lock is shared by all instances; it guards stateToWrite.
+        /// Static, so the lock is shared by all instances; it guards stateToWrite and the state's
+        /// registry entries while they are added and serialized.
         /// </summary>
         static Semaphore _sema = new Semaphore(1, 1);
 
@@ -69,11 +70,20 @@ namespace Cyronor.Base.DataAdapter
         {
             var result = _systemAccess.GetRegistryValue(rootKey, subKeyName, valueName, view);
 
-            _programState.RegistryEntries.Add(new RegistryEntry
+            // Under the lock that the writer serializes the state in.
+            _sema.WaitOne();
+            try
             {
-                RootKey = rootKey, SubKeyName = subKeyName, ValueName = valueName,
-                View = view, Result = result
-            });
+                _programState.RegistryEntries.Add(new RegistryEntry
+                {
+                    RootKey = rootKey, SubKeyName = subKeyName, ValueName = valueName,
+                    View = view, Result = result
+                });
+            }
+            finally
+            {
+                _sema.Release();
+            }
 
             WriteState(_programState);
 
@@ -138,12 +148,15 @@ namespace Cyronor.Base.DataAdapter
         private void WritePendingState()
         {
             ProgramState state = null;
+            string json = null;
 
             _sema.WaitOne();
             try
             {
                 state = stateToWrite;
                 stateToWrite = null;
+                if (state != null)
+                    json = JsonConvert.SerializeObject(state, Formatting.Indented);
             }
             finally
             {
@@ -156,7 +169,7 @@ namespace Cyronor.Base.DataAdapter
                 // one complete state.
                 using (var stream = new StreamWriter(new FileStream(_fileName, FileMode.Create, FileAccess.Write)))
                 {
-                    stream.Write(JsonConvert.SerializeObject(state, Formatting.Indented));
+                    stream.Write(json);
                 }
             }
         }

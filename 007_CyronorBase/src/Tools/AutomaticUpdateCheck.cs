@@ -32,9 +32,8 @@ namespace Cyronor.Base.Tools
             CreateWebStatusDatFile(createWebStatusDat);
             try
             {
-                RegistryKey Reg = 
-                    RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)
-                    .CreateSubKey(regKeyName);
+                using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                using RegistryKey Reg = baseKey.CreateSubKey(regKeyName);
                 if (null == Reg)
                 {
                     throw new System.Exception(@"Failed to create registry key SOFTWARE\Pelvitia\DeskUpdate");
@@ -47,9 +46,8 @@ namespace Cyronor.Base.Tools
             }
             try
             {
-                RegistryKey Reg =
-                    RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)
-                        .CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
+                using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                using RegistryKey Reg = baseKey.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
                 if (null == Reg)
                 {
                     throw new System.Exception(@"Failed to create registry key for run");

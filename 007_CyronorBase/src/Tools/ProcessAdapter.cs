@@ -68,6 +68,10 @@ namespace Cyronor.Base.Tools
             {
                 tcs.SetException(ex);
             }
+            finally
+            {
+                process.Dispose();
+            }
         }
     }
 }

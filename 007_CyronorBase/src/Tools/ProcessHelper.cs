@@ -33,11 +33,12 @@ namespace Cyronor.Base.Tools
 
         /// <summary>
         /// Started with a normal window. The process is not waited for and its exit code is never
-        /// read.
+        /// read. Its output is not read either, so it is not redirected: a full pipe would stop
+        /// the program.
         /// </summary>
         public void StartAndForget(string prog, string arguments, string workingFolder)
         {
-            var process = PrepareProcess(
+            using var process = PrepareProcess(
                                 prog: prog,
                                 arguments: arguments,
                                 workingFolder: workingFolder,
@@ -46,6 +47,8 @@ namespace Cyronor.Base.Tools
                                 errorEncoding: null
                             );
 
+            process.StartInfo.RedirectStandardOutput = false;
+            process.StartInfo.RedirectStandardError = false;
             process.Start();
         }
 
@@ -124,7 +127,7 @@ namespace Cyronor.Base.Tools
 
                 // Disposing the subscription removes the observer from the set, so it gets no
                 // further lines or completion.
-                return Disposable.Create(() => _stdoutObservers.Remove(obs));
+                return Disposable.Create(() => { lock (_lockObject) _stdoutObservers.Remove(obs); });
             });
 
             var stderrr = Observable.Create<string>((IObserver<string> obs) =>
@@ -134,7 +137,7 @@ namespace Cyronor.Base.Tools
                     _stderrObservers.Add(obs);
                 }
 
-                return Disposable.Create(() => _stderrObservers.Remove(obs));
+                return Disposable.Create(() => { lock (_lockObject) _stderrObservers.Remove(obs); });
             });
 
             var exitCode = processAdapter.Run(process);
@@ -232,6 +235,7 @@ namespace Cyronor.Base.Tools
                     EnableRaisingEvents = true,
                     StartInfo           = psi
                 };
+                process.Exited += (_, __) => File.Delete(bat);
             }
 
             return process;
@@ -285,7 +289,8 @@ namespace Cyronor.Base.Tools
 
         /// <summary>
         /// Writes one line: the quoted program followed by the arguments as given, e.g.
-        /// "C:\tools\run.bat" /quiet. The file name is random and lives in the temp folder.
+        /// "C:\tools\run.bat" /quiet. The file name is random and lives in the temp folder, until
+        /// the program exits.
         /// </summary>
         private static string CreateBatch(string prog, string args)
         {

@@ -75,8 +75,8 @@ namespace Cyronor.Base.Tools
         {
             var query = $"SELECT {name} FROM {className}";
             _log.LogDebug($"Running query '{query}'");
-            var searcher = new ManagementObjectSearcher(query);
-            var results = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(query);
+            using var results = searcher.Get();
 
             foreach (ManagementBaseObject obj in results)
             {

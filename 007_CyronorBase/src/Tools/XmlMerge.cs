@@ -61,8 +61,9 @@ namespace Cyronor.Base.Tools
                 return;
             }
 
-            // iterate over all children
-            foreach (var diffChild in diffRoot.Elements())
+            // iterate over all children; copied to an array because a delete child that matches
+            // nothing removes itself from the diff
+            foreach (var diffChild in diffRoot.Elements().ToArray())
             {
                 // check for FTS directives
                 var matchExpr = diffChild.Attribute(XName.Get("match", FtsUri));
@@ -152,7 +153,9 @@ namespace Cyronor.Base.Tools
         private static void InsertTree(XElement targetRoot, XElement it)
         {
             ProcessChilds(it);
-            targetRoot.Add(it);
+            // A delete child that matched nothing has removed itself and adds nothing.
+            if (it.Parent != null)
+                targetRoot.Add(it);
         }
 
         private static IEnumerable<XElement> SelectChildren(XmlNamespaceManager namespaces, XElement it, XElement targetRoot, string matchAttr)

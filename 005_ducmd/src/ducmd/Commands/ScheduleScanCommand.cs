@@ -8,7 +8,7 @@ namespace ducmd.Commands {
 
     /// <summary>
     /// Writes the scan result as XML: a DeskUpdateScanResult root holding a Packages element with
-    /// one Package per entry.
+    /// one Package per entry. A package without an S3 ID gets an empty ID, as a BIOS package does.
     /// </summary>
     class ScheduleScanCommand : IScheduleScanCommand {
 
@@ -30,7 +30,7 @@ namespace ducmd.Commands {
                     new XElement("Packages",
                         from x in packages
                         select new XElement("Package",
-                            new XAttribute("ID", x.S3Id)))));
+                            new XAttribute("ID", x.S3Id ?? "")))));
 
             doc.Save(outStream);
         }

@@ -19,12 +19,14 @@ namespace Cyronor.Methods.Conditions.Conditions.Simple
 
         public bool Evaluate(string @is)
         {
-            // Takes the text after the first hyphen of the culture name, "US" for en-US; a name
-            // with no hyphen throws IndexOutOfRangeException.
-            var result = string.Compare(_cultureInfo.Name.Split('-')[1], @is,
+            // Takes the text after the last hyphen of the culture name, "US" for en-US and "TW" for
+            // zh-Hant-TW; a name with no hyphen throws IndexOutOfRangeException.
+            var parts = _cultureInfo.Name.Split('-');
+            var region = parts[Math.Max(1, parts.Length - 1)];
+            var result = string.Compare(region, @is,
                 StringComparison.InvariantCultureIgnoreCase) == 0;
 
-            _log.LogDebug($"Current_Region: Compare {@is} to {_cultureInfo.Name.Split('-')[1]}: {result}");
+            _log.LogDebug($"Current_Region: Compare {@is} to {region}: {result}");
 
             return result;
         }
