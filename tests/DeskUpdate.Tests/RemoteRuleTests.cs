@@ -27,6 +27,7 @@ namespace DeskUpdate.Tests
         private readonly HttpListener _listener = new HttpListener();
         private readonly ConcurrentQueue<string> _requests = new ConcurrentQueue<string>();
         private Func<HttpListenerRequest, (int Status, string Body)> _answer;
+        private bool _balancerDown;
 
         public RemoteRuleTests()
         {
@@ -51,7 +52,7 @@ namespace DeskUpdate.Tests
                 _requests.Enqueue($"{request.RawUrl} auth={request.Headers["Authorization"]} range={request.Headers["Range"]} " +
                     $"logging={request.Headers["X-PELVITIA-LOGGINGPERMITTED"]}");
                 var (status, body) = request.Url.AbsolutePath.EndsWith("loadbalancer")
-                    ? (200, $"{{\"ServerUri\":\"{Uri}\",\"LoggingRequired\":false}}")
+                    ? (_balancerDown ? 500 : 200, $"{{\"ServerUri\":\"{Uri}\",\"LoggingRequired\":false}}")
                     : _answer(request);
                 var bytes = Encoding.UTF8.GetBytes(body);
                 context.Response.StatusCode = status;
@@ -124,6 +125,23 @@ namespace DeskUpdate.Tests
             using var stream = await Downloads(new LogReader()).DownloadPackageAsync("S0001", CancellationToken.None);
             Assert.Equal("content", new StreamReader(stream).ReadToEnd());
             Assert.Contains(_requests.ToArray(), r => r.StartsWith("/files/p.exe " + expected));
+        }
+
+        [Fact]
+        public async Task A_download_after_a_failed_client_set_up_sets_it_up_again()
+        {
+            _answer = r => r.Url.AbsolutePath.Contains("packageurl")
+                ? (200, "{\"FileName\":\"p.exe\",\"Url\":\"files/p.exe\",\"AuthenticationType\":0}")
+                : (200, "content");
+            var downloads = Downloads(new LogReader());
+            _balancerDown = true;
+            Assert.Equal(334, (await Assert.ThrowsAsync<DuException>(() => downloads.DownloadPackageAsync("S0001", CancellationToken.None))).ErrorCode);
+
+            _balancerDown = false;
+            var download = downloads.DownloadPackageAsync("S0001", CancellationToken.None);
+            Assert.Same(download, await Task.WhenAny(download, Task.Delay(TimeSpan.FromSeconds(20))));
+            using var stream = await download;
+            Assert.Equal("content", new StreamReader(stream).ReadToEnd());
         }
 
         [Fact]
