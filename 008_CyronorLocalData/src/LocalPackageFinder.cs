@@ -44,10 +44,10 @@ namespace Cyronor.LocalData
 			var threadIsStarted = 0;
 			return Observable.Create<IDownloadedPackage>(x =>
 			{
-				// Only the first subscription to this Load result starts its worker thread, after its
-				// listener is added, so that the first subscriber sees every item. Later subscribers join the
-				// shared list and see only the items sent after they are added, so one arriving
-				// after completion gets nothing.
+				// Only the first subscription to this Load result starts its worker thread, after
+				// its listener is added, so that the first subscriber sees every item. Later
+				// subscribers join the shared list and see only the items sent after they are
+				// added, so one arriving after completion gets nothing.
 				lock (_lockObj)
 				{
 					listeners.Add(x);
