@@ -18,7 +18,7 @@ namespace Cyronor.Installer
     public class Installer : IInstaller
     {
         private readonly ILogger<Installer> _log;
-        private readonly BlockingCollection<IInstallablePackage> _packages;
+        private BlockingCollection<IInstallablePackage> _packages;
         private ImmutableList<IObserver<InstallerProgress>> _listeners;
         private Thread _worker;
         /// <summary>
@@ -62,6 +62,10 @@ namespace Cyronor.Installer
             {
                 if (_worker != null)
                     throw ErrorCodes.ThreadAlreadyRunning();
+                // Each run has its own queue, so nothing that an earlier, cancelled run queued is
+                // installed and a completed queue takes packages again.
+                _packages = new BlockingCollection<IInstallablePackage>();
+                _sourceError = null;
                 // The worker drains the queue while the subscription below fills it; Take blocks
                 // until a package arrives or adding is completed.
                 _worker = new Thread(() => MainLoop(cancellationToken, totalPackages, tcs));
