@@ -29,7 +29,7 @@ namespace Cyronor.Installer
 
         public IObservable<IInstallablePackage> Extract(IObservable<IDownloadedPackage> packages)
         {
-            if (packages == null) throw ErrorCodes.InternalError($"The parameter 'packages' is null in 'PackageLoader.Extract'");
+            if (packages == null) throw ErrorCodes.InternalError("The parameter 'packages' is null in 'PackageLoader.Extract'");
 
             // Each downloaded package is extracted independently, so installable packages may come
             // out in a different order than they went in.

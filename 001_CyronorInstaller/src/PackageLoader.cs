@@ -1,6 +1,7 @@
 using Cyronor.Base.Abstractions;
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace Cyronor.Installer
 {
@@ -24,7 +25,7 @@ namespace Cyronor.Installer
         /// </summary>
         public IObservable<IInstallablePackage> LoadAndExtract(IEnumerable<IPackage> packages, Action<ProgressInfo, string> progressAction)
         {
-            return _extractor.Extract(_dataAccessSelector.PackageRepository.Load(packages, System.Threading.CancellationToken.None, progressAction:progressAction));
+            return _extractor.Extract(_dataAccessSelector.PackageRepository.Load(packages, CancellationToken.None, progressAction:progressAction));
         }
     }
 }

@@ -58,11 +58,11 @@ namespace Cyronor.Installer
             // enough to proceed, and the awaited task then carries the final result.
             using (var sema = new SemaphoreSlim(0))
             {
-                var app = _directoryResolver
+                var installablePackages = _directoryResolver
                     .Resolve(orderedBasePackages, ct, progressDownload).
                     Do(x => {},e => sema.Release(), () => sema.Release());
 
-                var (task, results) = _installer.Start(app, ct, orderedBasePackages.Count);
+                var (task, results) = _installer.Start(installablePackages, ct, orderedBasePackages.Count);
                 results.Subscribe(x => { ProcessProgress(x, progressInstall); },
                     e => sema.Release(), () => sema.Release());
 
@@ -104,7 +104,7 @@ namespace Cyronor.Installer
                     break;
                 }
 
-                case InstallerCompleted c:
+                case InstallerCompleted _:
                 {
                     // -2 and -1 mark the finished state rather than a real percent or index.
                     var progressInfo = new ProgressInfo { Progress = -2, CurrentPackageIndex = -1, TotalPackages = -1, CurrentPackageCaption = "" };
