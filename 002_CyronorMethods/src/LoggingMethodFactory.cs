@@ -12,16 +12,16 @@ namespace Cyronor.Methods
     /// </summary>
     public class LoggingMethodFactory : IMethodFactory
     {
-        private readonly ILoggerFactory _log;
+        private readonly ILoggerFactory _loggerFactory;
 
-        public LoggingMethodFactory(ILoggerFactory log)
+        public LoggingMethodFactory(ILoggerFactory loggerFactory)
         {
-            _log = log;
+            _loggerFactory = loggerFactory;
         }
 
         public IMethod Create(MethodEntry entry)
         {
-            return new LogOnly(entry, _log.CreateLogger<LogOnly>());
+            return new LogOnly(entry, _loggerFactory.CreateLogger<LogOnly>());
         }
 
         private class LogOnly : IMethod
@@ -44,7 +44,7 @@ namespace Cyronor.Methods
                 using (package.DirectoryName)
                 {
                     Console.WriteLine($"Running {_entry.Format()} at {package.DirectoryName}");
-                    return Task.FromResult<MethodResult>(MethodResult.NoReboot);
+                    return Task.FromResult(MethodResult.NoReboot);
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Threading.Tasks;
@@ -11,18 +12,18 @@ namespace Cyronor.Methods
     /// </summary>
     public class MethodBuilder : IMethodBuilder
     {
-        private readonly IMethodFactory _methodCompiler;
+        private readonly IMethodFactory _methodFactory;
         private readonly ICondition _trueCondition;
 
-        public MethodBuilder(IConditionParser parser, IMethodFactory methodCompiler)
+        public MethodBuilder(IConditionParser parser, IMethodFactory methodFactory)
         {
             // Parsed once here so the overload taking ready-made methods gets a condition that
             // always holds.
             _trueCondition = parser.Parse("@true()");
-            _methodCompiler = methodCompiler;
+            _methodFactory = methodFactory;
         }
 
-        public IMethod Build(ICondition condition, System.Collections.Generic.IEnumerable<MethodEntry> entries)
+        public IMethod Build(ICondition condition, IEnumerable<MethodEntry> entries)
         {
             if (condition == null)
                 throw new ArgumentNullException(nameof(condition));
@@ -31,10 +32,10 @@ namespace Cyronor.Methods
 
             // Entries run in ascending Order; OrderBy is stable, so entries with equal Order keep
             // their input order.
-            return new JoinedMethods(condition, entries.OrderBy(it => it.Order).Select(_methodCompiler.Create));
+            return new JoinedMethods(condition, entries.OrderBy(it => it.Order).Select(_methodFactory.Create));
         }
 
-        public IMethod Build(System.Collections.Generic.IEnumerable<IMethod> entries)
+        public IMethod Build(IEnumerable<IMethod> entries)
         {
             return new JoinedMethods(_trueCondition, entries);
         }
@@ -48,7 +49,7 @@ namespace Cyronor.Methods
             /// ToArray materialises the sequence here, so factory errors for unknown methods or bad
             /// arguments surface when building, not when running.
             /// </summary>
-            public JoinedMethods(ICondition condition, System.Collections.Generic.IEnumerable<IMethod> methods)
+            public JoinedMethods(ICondition condition, IEnumerable<IMethod> methods)
             {
                 _condition = condition;
                 _methods = methods.ToArray();
@@ -66,7 +67,7 @@ namespace Cyronor.Methods
                         throw new ArgumentNullException(nameof(installablePackage));
 
                     // Results are chained in order; with no methods, or when the condition fails,
-                    // the result is Nothing.
+                    // the result is NoReboot.
                     var result = MethodResult.NoReboot;
                     foreach (var it in _methods)
                     {

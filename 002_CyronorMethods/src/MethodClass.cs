@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Reflection;
 using Cyronor.Base.Abstractions;
+using Cyronor.Base.Errors;
 using Cyronor.Base.Tools;
 using Microsoft.Extensions.Logging;
 
@@ -92,10 +93,10 @@ namespace Cyronor.Methods
                         throw new Exception($"{propType.Name} has unsupported attributes on {propertyInfo.Name}");
                     }
 
-                    var vv = att.ExpandEnvironmentString
+                    var value = att.ExpandEnvironmentString
                         ? Environment.ExpandEnvironmentVariables(arguments[propertyInfo.Name])
                         : arguments[propertyInfo.Name];
-                    propertyInfo.SetValue(instance, vv);
+                    propertyInfo.SetValue(instance, value);
                 }
                 else
                 {
@@ -110,7 +111,7 @@ namespace Cyronor.Methods
             var usedKeys = new HashSet<string>(arguments.Keys);
             if (allKeys.Count != usedKeys.Count)
             {
-                throw Cyronor.Base.Errors.ErrorCodes.InternalError($"No all parameters are used", null);
+                throw ErrorCodes.InternalError("No all parameters are used", null);
             }
 
             return instance;

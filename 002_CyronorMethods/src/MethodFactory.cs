@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using System.Collections.Immutable;
 using Cyronor.Base.Abstractions;
 using Cyronor.Base.Errors;
@@ -15,7 +15,7 @@ namespace Cyronor.Methods
         private readonly ILogger _logger;
         private readonly ImmutableDictionary<string, IMethodClass> _classMap;
 
-        public MethodFactory(ILoggerFactory loggerFactory, System.Collections.Generic.IEnumerable<IMethodClass> classes)
+        public MethodFactory(ILoggerFactory loggerFactory, IEnumerable<IMethodClass> classes)
         {
             _logger = loggerFactory.CreateLogger<MethodFactory>();
             _classMap = ImmutableDictionary<string, IMethodClass>.Empty;

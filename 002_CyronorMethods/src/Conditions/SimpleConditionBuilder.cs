@@ -99,21 +99,19 @@ namespace Cyronor.Methods.Conditions
                     return (Task<bool>) result;
                 }
 
-                if (returnType == typeof(System.Func<IConditionEnvironment, bool>))
+                if (returnType == typeof(Func<IConditionEnvironment, bool>))
                 {
                     // Only the function variants receive the environment, so only they can read
                     // package data such as PCI id lists.
-                    Task<bool> Async() => Task.FromResult(((System.Func<IConditionEnvironment, bool>) result)(package));
-
-                    return Async();
+                    return Task.FromResult(((Func<IConditionEnvironment, bool>) result)(package));
                 }
 
-                if (returnType == typeof(System.Func<IConditionEnvironment, Task<bool>>))
+                if (returnType == typeof(Func<IConditionEnvironment, Task<bool>>))
                 {
-                    return ((System.Func<IConditionEnvironment, Task<bool>>) result)(package);
+                    return ((Func<IConditionEnvironment, Task<bool>>) result)(package);
                 }
 
-                throw new System.Exception("Unsupported type in condition " + name);
+                throw new Exception("Unsupported type in condition " + name);
             });
         }
 
@@ -136,15 +134,13 @@ namespace Cyronor.Methods.Conditions
         {
             // Only bool, int and string parameters are supported; int.Parse throws FormatException
             // on non-numeric text.
-            object result = parameter.ParameterType switch
+            return parameter.ParameterType switch
             {
                 _ when parameter.ParameterType == typeof(bool) => value.ToBool(),
                 _ when parameter.ParameterType == typeof(int) => int.Parse(value),
                 _ when parameter.ParameterType == typeof(string) => value,
                 _ => throw ErrorCodes.InternalError("Unsupported type in condition")
             };
-
-            return result;
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace Cyronor.Methods.LoggingMethods
     /// <summary>
     /// Dry-run driver step: logs the exclude and file settings as given and reports success.
     /// </summary>
-    public class DriverInstance : Base.Abstractions.IMethod
+    public class DriverInstance : IMethod
     {
         private readonly ILogger _logger;
 

@@ -32,7 +32,7 @@ namespace Cyronor.Methods.Methods
         public MsiexecInstance(ILoggerFactory loggerFactory, IProcessHelper processHelper,
             ImmutableDictionary<string, PackageException> exceptions)
         {
-            _logger = loggerFactory.CreateLogger<ApplicationInstance>();
+            _logger = loggerFactory.CreateLogger<MsiexecInstance>();
             _processHelper = processHelper;
             _exceptions = exceptions;
         }

@@ -13,7 +13,7 @@ namespace Cyronor.Methods.Methods
 
         public XMLWriteInstance(ILoggerFactory loggerFactory)
         {
-            _logger = loggerFactory.CreateLogger<ApplicationInstance>();
+            _logger = loggerFactory.CreateLogger<XMLWriteInstance>();
         }
 
         [MethodParameter(ExpandEnvironmentString = true)]
@@ -26,7 +26,7 @@ namespace Cyronor.Methods.Methods
         public string Value { get; set; }
 
         /// <summary>
-        /// A missing file is only logged; the step returns Nothing either way.
+        /// A missing file is only logged; the step returns NoReboot either way.
         /// </summary>
         public Task<MethodResult> Run(IInstallablePackage package)
         {

@@ -32,11 +32,11 @@ namespace Cyronor.Methods.Methods
             try
             {
                 // Relative paths are taken from the package folder.
-                var main = XDocument.Load(PathChecker(Main_Xml, package.DirectoryName.Name));
+                var main = XDocument.Load(ResolvePath(Main_Xml, package.DirectoryName.Name));
 
-                var get = XDocument.Load(PathChecker(Add_Xml, package.DirectoryName.Name));
+                var add = XDocument.Load(ResolvePath(Add_Xml, package.DirectoryName.Name));
 
-                tool.Run(main, get).Save(PathChecker(Main_Xml, package.DirectoryName.Name));
+                tool.Run(main, add).Save(ResolvePath(Main_Xml, package.DirectoryName.Name));
             }
             catch (FileNotFoundException e)
             {
@@ -46,7 +46,7 @@ namespace Cyronor.Methods.Methods
             return Task.FromResult(MethodResult.NoReboot);
         }
 
-        private static string PathChecker(string path, string workingDirectory)
+        private static string ResolvePath(string path, string workingDirectory)
         {
             if (!Path.IsPathRooted(path)) path = Path.Combine(workingDirectory, path);
             return path;
