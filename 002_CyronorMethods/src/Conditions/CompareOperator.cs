@@ -18,11 +18,11 @@ namespace Cyronor.Methods.Conditions
 
         public Value Operator { get; }
 
-        public CompareOperator(string operatorNamer)
+        public CompareOperator(string operatorName)
         {
             // A null name throws NullReferenceException; an unknown name throws the internal
             // error.
-            Operator = operatorNamer.ToLowerInvariant() switch
+            Operator = operatorName.ToLowerInvariant() switch
             {
                 "eq" => Value.OpEqual,
                 "ne" => Value.OpNotEqual,
@@ -30,18 +30,17 @@ namespace Cyronor.Methods.Conditions
                 "gt" => Value.OpGreater,
                 "lt" => Value.OpLess,
                 "le" => Value.OpLessEqual,
-                _ => throw ErrorCodes.InternalError($"Illegal compare operator {operatorNamer}")
+                _ => throw ErrorCodes.InternalError($"Illegal compare operator {operatorName}")
             };
         }
 
         [SuppressMessage("Critical Bug", "S3877:Exceptions should not be thrown from unexpected methods")]
         public bool CompareStrings(string compareValue, string data)
         {
-            var dataR = data;
             // Operands are reversed: the result reads "data op compareValue". For example, gt with
             // compareValue "b" and data "c" gives "b".CompareTo("c") < 0, which is true. The
             // comparison is culture-sensitive.
-            var res = compareValue.CompareTo(dataR);
+            var res = compareValue.CompareTo(data);
             return Operator switch
             {
                 Value.OpEqual => res == 0,

@@ -104,10 +104,10 @@ namespace Cyronor.Methods.Conditions.Conditions.Simple
             return result;
         }
 
-        private bool NewerDriverNodeExists(IEnumerable<IDriverNode> dis, DateTime driverDate)
+        private bool NewerDriverNodeExists(IEnumerable<IDriverNode> driverNodes, DateTime driverDate)
         {
             // Drivers whose provider is Microsoft are ignored, whatever their date.
-            return dis
+            return driverNodes
                 .Where(it => string.Compare(it.ProviderName, "Microsoft", ignoreCase: true) != 0)
                 .Any(dn => DateTime.Parse(dn.DriverDate, CultureInfo.InvariantCulture) >= driverDate);
         }
