@@ -10,7 +10,7 @@ namespace Cyronor.Hardware
     /// </summary>
     public class RegistryAccess : IRegistryAccess
     {
-        readonly object _unique = new object();
+        readonly object _missingValue = new object();
 
         public RegistryAccess()
         {
@@ -31,8 +31,8 @@ namespace Cyronor.Hardware
 
             // The private sentinel is the default, so a value that is missing can be told apart
             // from one whose data is null.
-            object value = subKey.GetValue(valueName, _unique) ?? _unique;
-            object ret = null;
+            object value = subKey.GetValue(valueName, _missingValue) ?? _missingValue;
+            object result = null;
             var registryValue = new RegistryValue
             {
                 RootKey = rootKey,
@@ -43,7 +43,7 @@ namespace Cyronor.Hardware
 
             // GetValueKind is only called when the value exists, because it throws for a missing
             // name.
-            if (value != _unique)
+            if (value != _missingValue)
             {
                 var kind = subKey.GetValueKind(valueName);
                 switch (kind)
@@ -53,12 +53,12 @@ namespace Cyronor.Hardware
                     case RegistryValueKind.DWord:
                         registryValue.ValueType = RegistryValue.VALUETYPE_DWORD;
                         registryValue.Value = ((int) value).ToString();
-                        ret = (int) value;
+                        result = (int) value;
                         break;
                     case RegistryValueKind.QWord:
                         registryValue.ValueType = RegistryValue.VALUETYPE_QWORD;
                         registryValue.Value = ((long) value).ToString();
-                        ret = (long) value;
+                        result = (long) value;
                         break;
                     // ExpandString comes back already expanded and is recorded as a plain string,
                     // so the VALUETYPE_EXPANDSTRING code is never set here.
@@ -66,7 +66,7 @@ namespace Cyronor.Hardware
                     case RegistryValueKind.String:
                         registryValue.ValueType = RegistryValue.VALUETYPE_STRING;
                         registryValue.Value = (string) value;
-                        ret = (string) value;
+                        result = (string) value;
                         break;
                     default:
                         // Binary, MultiString and other kinds fail loudly rather than returning a
@@ -80,7 +80,7 @@ namespace Cyronor.Hardware
                 registryValue.Value = null;
             }
 
-            return ret;
+            return result;
         }
 
         /// <summary>

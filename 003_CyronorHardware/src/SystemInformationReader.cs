@@ -174,21 +174,21 @@ namespace Cyronor.Hardware
             return keyValue;
         }
 
-        static string MapVersion(string v, string caption)
+        static string MapVersion(string version, string caption)
         {
-            if (v == null) throw new ArgumentNullException("v");
+            if (version == null) throw new ArgumentNullException(nameof(version));
 
-            if (v.StartsWith("10.0"))
+            if (version.StartsWith("10.0"))
             {
                 // The trailing space in "Windows 11 " is part of the match. Both W10 and W11
                 // report version 10.0.
                 return caption.IndexOf("Windows 11 ",  StringComparison.InvariantCultureIgnoreCase) >= 0 ? "W11" : "W10";
             }
-            if (v.StartsWith("6.3")) return "W81";
-            if (v.StartsWith("6.2")) return "W8";
-            if (v.StartsWith("6.1")) return "W7"; 
+            if (version.StartsWith("6.3")) return "W81";
+            if (version.StartsWith("6.2")) return "W8";
+            if (version.StartsWith("6.1")) return "W7"; 
                 
-            throw new Exception("Unknown operating system version " + v);
+            throw new Exception("Unknown operating system version " + version);
         }
         
         static string GetProcessorArchitecture()
