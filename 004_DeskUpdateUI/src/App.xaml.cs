@@ -30,7 +30,7 @@ namespace DeskUpdate.UI
             Serilog.Log.Error(ex, "Unhandled exception");
             var duException = FindDuException(ex);
 
-            var v = global::DeskUpdate.UI.Properties.Resources.ApplicationTitle;
+            var applicationTitle = global::DeskUpdate.UI.Properties.Resources.ApplicationTitle;
             // When the window manager resolves to null, the error falls back to a plain message
             // box.
             var windowManager = Caliburn.Micro.IoC.Get<Caliburn.Micro.IWindowManager>();
@@ -42,9 +42,9 @@ namespace DeskUpdate.UI
             else
             {
                 MessageBox.Show(
-                    $"{v} Exception!\n\n" +
+                    $"{applicationTitle} Exception!\n\n" +
                     $"ERROR {duException.ErrorCode}\n" +
-                    $"{duException.Message}\n", v,
+                    $"{duException.Message}\n", applicationTitle,
                     MessageBoxButton.OK, MessageBoxImage.Error);
             }
 

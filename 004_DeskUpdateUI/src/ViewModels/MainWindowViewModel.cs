@@ -51,7 +51,7 @@ namespace DeskUpdate.UI.ViewModels
         public MainWindowViewModel(
             ISystemAccess systemAccess,
             IEnumerable<IPanelFactory> panelFactories,
-            IDataAccessSelector repositorySources,
+            IDataAccessSelector dataAccessSelector,
             IRebootManager rebootManager,
             ILogger<MainWindowViewModel> log,
             bool webUpdateAllowed,
@@ -68,7 +68,7 @@ namespace DeskUpdate.UI.ViewModels
             // Keyed by the concrete factory type; two registrations of one factory type would make
             // ToDictionary throw.
             _panelFactories = panelFactories.ToDictionary(it => it.GetType(), it => it);
-            _dataAccessSelector = repositorySources;
+            _dataAccessSelector = dataAccessSelector;
             _rebootManager = rebootManager;
             _log = log;
             _isWebUpdateAllowed = webUpdateAllowed;

@@ -14,16 +14,16 @@ namespace DeskUpdate.UI.Views
 
             // Reads the DPI of the screen device context, since WPF sizes are in 96-per-inch
             // units.
-            using var g = Graphics.FromHwnd(IntPtr.Zero);
-            var desktop = g.GetHdc();
-            var LogicalPixelsX = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSX);
-            var LogicalPixelsY = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
-            g.ReleaseHdc(desktop);
+            using var graphics = Graphics.FromHwnd(IntPtr.Zero);
+            var desktop = graphics.GetHdc();
+            var logicalPixelsX = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSX);
+            var logicalPixelsY = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
+            graphics.ReleaseHdc(desktop);
 
             // Turns WPF units into physical pixels; at 144 DPI a MinWidth of 800 gives 800 * 144 /
             // 96 = 1200.
-            MinWidthPixels = (int)((MinWidth * LogicalPixelsX / 96.0));
-            MinHeightPixels = (int)(MinHeight * LogicalPixelsY / 96.0);
+            MinWidthPixels = (int)(MinWidth * logicalPixelsX / 96.0);
+            MinHeightPixels = (int)(MinHeight * logicalPixelsY / 96.0);
 
             // we need to do something to the grid, so that the height doesn't hide the menu bar on maximizing.
             StateChanged += MainWindowView_StateChanged;
@@ -36,7 +36,7 @@ namespace DeskUpdate.UI.Views
         {
             // Thickness is a struct, so the copy is changed here and assigned back after the
             // switch.
-            var m = ApplicationTitle.Margin;
+            var margin = ApplicationTitle.Margin;
             // Minimized leaves the header as it was; only Maximized and Normal change the layout.
             switch (WindowState)
             {
@@ -45,7 +45,7 @@ namespace DeskUpdate.UI.Views
                     // content off screen.
                     ApplicationHeader.Height = DragHeight = 77;
                     ApplicationTitle.FontSize = 24;
-                    m.Bottom = 16;
+                    margin.Bottom = 16;
                     ProductLogo.Visibility = Visibility.Hidden;
                     ProductLogoMax.Visibility = Visibility.Visible;
                     break;
@@ -53,13 +53,13 @@ namespace DeskUpdate.UI.Views
                 case System.Windows.WindowState.Normal:
                     ApplicationHeader.Height = DragHeight = 80;
                     ApplicationTitle.FontSize = 36;
-                    m.Bottom = 12;
+                    margin.Bottom = 12;
                     ProductLogo.Visibility = Visibility.Visible;
                     ProductLogoMax.Visibility = Visibility.Hidden;
                     break;
             }
 
-            ApplicationTitle.Margin = m;
+            ApplicationTitle.Margin = margin;
         }
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)

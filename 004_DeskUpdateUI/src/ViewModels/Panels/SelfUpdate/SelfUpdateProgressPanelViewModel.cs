@@ -59,10 +59,10 @@ namespace DeskUpdate.UI.ViewModels.Panels.SelfUpdate
 
             // Progress events go to a publisher that drops them, so the download shows no
             // progress.
-            var ap = new AsyncProgressObject(new LogEventPublisher(), TaskType.DownloadPackage, 0);
+            var progressObject = new AsyncProgressObject(new LogEventPublisher(), TaskType.DownloadPackage, 0);
 
             // A new token source is never cancelled, so the download cannot be aborted from here.
-            var file = await _dataAccessSelector.PackageRepository.LoadDeskUpdateFileAsync(_duDeskUpdateVersionBase, true, ap, new CancellationTokenSource().Token);
+            var file = await _dataAccessSelector.PackageRepository.LoadDeskUpdateFileAsync(_duDeskUpdateVersionBase, true, progressObject, new CancellationTokenSource().Token);
 
             // The signature check comes before the start so an unverified file is never run.
             file.ThrowOnUnverifedPelvitiaSignature();
