@@ -187,11 +187,11 @@ namespace ducmd
 
                 // The single-instance check runs only after configuration, just before the main
                 // run.
-                var instanceCheck = container.Resolve<IInstanceChecker>();
-                instanceCheck.EnsureSingleInstance();
+                var instanceChecker = container.Resolve<IInstanceChecker>();
+                instanceChecker.EnsureSingleInstance();
     
-                var app = container.Resolve<DuCmd>();
-                returnCode = app.Run(_options).GetAwaiter().GetResult();
+                var duCmd = container.Resolve<DuCmd>();
+                returnCode = duCmd.Run(_options).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -298,10 +298,10 @@ namespace ducmd
 
         private static bool DoInstallDriver(string optionsInstallDriver, string appFolder)
         {
-            var sp = _services.BuildServiceProvider();
+            var serviceProvider = _services.BuildServiceProvider();
 
-            var logger = sp.GetService<ILogger<DriverInstaller>>();
-            var fileFinderLogger = sp.GetService<ILogger<FileFinder>>();
+            var logger = serviceProvider.GetService<ILogger<DriverInstaller>>();
+            var fileFinderLogger = serviceProvider.GetService<ILogger<FileFinder>>();
             return new DriverInstaller(logger, new ProcessHelper(new FileFinder(fileFinderLogger)), appFolder, false)
                 .DiInstallDriver(optionsInstallDriver)
                 .GetAwaiter()
@@ -419,7 +419,7 @@ namespace ducmd
                 .As<IDirectoryResolver>().SingleInstance();
 
             builder.Register(ctx => new Cyronor.Installer.PrepareAndInstall(ctx.Resolve<IDirectoryResolver>(),
-                    ctx.Resolve<Cyronor.Base.Abstractions.IInstaller>()))
+                    ctx.Resolve<IInstaller>()))
                 .As<IPrepareAndInstall>().SingleInstance();
 
             builder.RegisterInstance(new RebootManager()).As<IRebootManager>();
@@ -600,9 +600,9 @@ namespace ducmd
             // "?".
             foreach (var lds in options.LocalDataSources)
             {
-                var projectDb = Environment.ExpandEnvironmentVariables(@lds.ProjectDb
+                var projectDb = Environment.ExpandEnvironmentVariables(lds.ProjectDb
                                                                        ?? @"%DU_APPFOLDER%\..\PROJECT\Du.db");
-                var projectFolder = Environment.ExpandEnvironmentVariables(@lds.ProjectFolder
+                var projectFolder = Environment.ExpandEnvironmentVariables(lds.ProjectFolder
                                                                            ?? @"%DU_APPFOLDER%\..\PROJECT\Packages");
                 if (!File.Exists(projectDb))
                 {

@@ -50,7 +50,7 @@ namespace ducmd.Commands {
             // work. It returns 9097 rather than a configured code, and writes to Console.Error
             // instead of outStream.
             if (!_elevationReader.IsElevated()) {
-                await Console.Error.WriteLineAsync($"DUCMD requires administrative privileges. Please use an elevated command prompt.");
+                await Console.Error.WriteLineAsync("DUCMD requires administrative privileges. Please use an elevated command prompt.");
                 return 9097;
             }
 
@@ -69,7 +69,7 @@ namespace ducmd.Commands {
                     // Progress -2 and -1 are sentinel values for completion and start. Any other
                     // value is shown as a percentage, so real progress must never be negative.
                     string installMessage = progress.Progress switch {
-                        -2 => $"Installation completed",
+                        -2 => "Installation completed",
                         -1 => $"Starting installation of {msg}",
                         _ => $"Installed {msg}, {progress.Progress}% completed",
                     };
@@ -81,7 +81,7 @@ namespace ducmd.Commands {
 
             // Only an explicit NoRebootRequired counts as success without reboot. Any other
             // result, including failures, asks for a reboot and returns the reboot code.
-            if (result == Cyronor.Base.Abstractions.MethodResult.NoReboot)
+            if (result == MethodResult.NoReboot)
                 return _returnCodeOnNoReboot;
 
             // Called with true whether or not /arb was given; whatever HandleReboot decides is not
