@@ -190,9 +190,9 @@ namespace Cyronor.RemoteData
                 outputObservers = listeners.ToImmutableList();
             }
 
-            foreach (var o in outputObservers)
+            foreach (var observer in outputObservers)
             {
-                action(o);
+                action(observer);
             }
         }
 
