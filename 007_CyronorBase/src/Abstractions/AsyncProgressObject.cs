@@ -123,11 +123,11 @@ namespace Cyronor.Base.Abstractions
             return asyncProgressObject;
         }
 
-        public void AddSteps<T>(IEnumerable<T> progressTargeListt, TaskType type)
+        public void AddSteps<T>(IEnumerable<T> progressTargetList, TaskType type)
         {
-            foreach (var progresTarget in progressTargeListt)
+            foreach (var progressTarget in progressTargetList)
             {
-                var asyncProgressObject = new AsyncProgressObject(this, _stepList.Count + 1, type, _eventPublisher, progresTarget);
+                var asyncProgressObject = new AsyncProgressObject(this, _stepList.Count + 1, type, _eventPublisher, progressTarget);
                 _stepList.Add(asyncProgressObject);
             }
         }

@@ -65,19 +65,19 @@ namespace Cyronor.Base.DataAdapter
 
         private class BiosMethod: IMethod
         {
-            public BiosMethod(IDeskFlashManager deskflashManager)
+            public BiosMethod(IDeskFlashManager deskFlashManager)
             {
-                _deskflashManager = deskflashManager;
+                _deskFlashManager = deskFlashManager;
             }
 
-            private readonly IDeskFlashManager _deskflashManager;
+            private readonly IDeskFlashManager _deskFlashManager;
 
             /// <summary>
             /// Installs from the extracted package folder, using only the folder's name.
             /// </summary>
             public Task<MethodResult> Run(IInstallablePackage package)
             {
-                return _deskflashManager.InstallBiosFromFolder(package.DirectoryName.Name);
+                return _deskFlashManager.InstallBiosFromFolder(package.DirectoryName.Name);
             }
         }
 

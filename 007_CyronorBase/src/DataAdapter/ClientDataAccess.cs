@@ -39,10 +39,10 @@ namespace Cyronor.Base.DataAdapter
 
         public async Task<IEnumerable<ISystem>> QuerySelectedSystemsWithPackagesAsync(IEnumerable<Guid> systemsGuids)
         {
-            var packs = await _dataAccess.DataAccess.QuerySelectedSystemsWithPackagesAsync(systemsGuids);
+            var systems = await _dataAccess.DataAccess.QuerySelectedSystemsWithPackagesAsync(systemsGuids);
             // Systems loaded in bulk never carry a firmware update. The projection is lazy, so
             // each enumeration builds new System objects.
-            return packs.Select(pack => new Data.System(pack, _packageFactory, null));
+            return systems.Select(system => new Data.System(system, _packageFactory, null));
         }
 
         public async Task<ISystem> QuerySystemAsync(ISystemInformation info)

@@ -45,11 +45,11 @@ namespace Cyronor.Base.Tools
     internal sealed class UnmanagedPointer : IDisposable
     {
         IntPtr m_ptr;
-        private readonly AllocMethod m_meth;
+        private readonly AllocMethod _allocMethod;
 
         internal UnmanagedPointer(IntPtr ptr, AllocMethod method)
         {
-            m_meth = method;
+            _allocMethod = method;
             m_ptr = ptr;
         }
 
@@ -62,11 +62,11 @@ namespace Cyronor.Base.Tools
         {
             if (m_ptr != IntPtr.Zero)
             {
-                if (AllocMethod.HGlobal == m_meth)
+                if (AllocMethod.HGlobal == _allocMethod)
                 {
                     Marshal.FreeHGlobal(m_ptr);
                 }
-                else if (AllocMethod.CoTaskMem == m_meth)
+                else if (AllocMethod.CoTaskMem == _allocMethod)
                 {
                     Marshal.FreeCoTaskMem(m_ptr);
                 }

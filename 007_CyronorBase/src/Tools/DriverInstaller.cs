@@ -43,11 +43,11 @@ namespace Cyronor.Base.Tools
                 _log.LogDebug("Using external driver installer");
                 var helper = Path.Combine(_appFolder, "ducmd.exe");
 
-                var par =
+                var arguments =
                     $"/installdriver \"{fullInfPath?.Replace("\"", string.Empty)}\"";
 
                 result =
-                    _processHelper.CheckedRun(helper, par, null, n => n >= 0 && n <= 1).Result.Item1 == 1;
+                    _processHelper.CheckedRun(helper, arguments, null, n => n >= 0 && n <= 1).Result.Item1 == 1;
             }
             else
             {

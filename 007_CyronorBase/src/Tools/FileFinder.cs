@@ -59,11 +59,11 @@ namespace Cyronor.Base.Tools
             if (name == null)
                 throw new ArgumentNullException(nameof(name));
 
-            var d = Path.Combine(folder ?? ".", name);
+            var candidate = Path.Combine(folder ?? ".", name);
             string result;
             if (name.Contains(Path.DirectorySeparatorChar))
             {
-                result = CheckExtensions(d);
+                result = CheckExtensions(candidate);
                 _logger.LogDebug(result != null ? "File {0} found as {1}" : "File {0} not found", name, result);
                 return result;
             }

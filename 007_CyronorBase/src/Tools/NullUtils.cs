@@ -11,8 +11,8 @@ namespace Cyronor.Base.Tools
         /// </summary>
         public static T ArgumentNotNull<T>(Expression<Func<T>> expr)
         {
-            var l = expr.Compile();
-            var val = l();
+            var compiled = expr.Compile();
+            var val = compiled();
 
             if (val == null) {
                 if (expr is LambdaExpression le && le.Body is MemberExpression me) {

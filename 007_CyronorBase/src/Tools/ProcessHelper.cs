@@ -130,7 +130,7 @@ namespace Cyronor.Base.Tools
                 return Disposable.Create(() => { lock (_lockObject) _stdoutObservers.Remove(obs); });
             });
 
-            var stderrr = Observable.Create<string>((IObserver<string> obs) =>
+            var stderr = Observable.Create<string>((IObserver<string> obs) =>
             {
                 lock (_lockObject)
                 {
@@ -142,7 +142,7 @@ namespace Cyronor.Base.Tools
 
             var exitCode = processAdapter.Run(process);
 
-            return (exitCode, stdout, stderrr);
+            return (exitCode, stdout, stderr);
         }
 
         /// <summary>

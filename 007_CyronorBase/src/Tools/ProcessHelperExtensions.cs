@@ -40,9 +40,7 @@ namespace Cyronor.Base.Tools
             using (stdout.Subscribe(onNext: logStdout))
             using (stderr.Subscribe(onNext: logStderr))
             {
-                var r = await proc;
-
-                return r;
+                return await proc;
             }
         }
 
@@ -65,9 +63,9 @@ namespace Cyronor.Base.Tools
             using (stdout.Subscribe(onNext: s => sbOut.Append(value: s)))
             using (stderr.Subscribe(onNext: s => sbErr.Append(value: s)))
             {
-                var r = await proc;
+                var exitCode = await proc;
 
-                return (r, sbOut.ToString(), sbErr.ToString());
+                return (exitCode, sbOut.ToString(), sbErr.ToString());
             }
         }
 
@@ -82,15 +80,13 @@ namespace Cyronor.Base.Tools
             Action<string>      log
         )
         {
-            var r = await processHelper
+            return await processHelper
                          .LoggedRun(fileName: fileName,
                                     arguments: arguments,
                                     workingFolder: workingFolder,
                                     log,
                                     log
                           );
-
-            return r;
         }
 
         /// <summary>
@@ -120,9 +116,9 @@ namespace Cyronor.Base.Tools
             using (stdout.Subscribe(onNext: s => sbOut.AppendLine(value: s)))
             using (stderr.Subscribe(onNext: s => sbErr.AppendLine(value: s)))
             {
-                var r = await proc;
+                var exitCode = await proc;
 
-                return (r, sbOut.ToString(), sbErr.ToString());
+                return (exitCode, sbOut.ToString(), sbErr.ToString());
             }
         }
 
@@ -143,7 +139,7 @@ namespace Cyronor.Base.Tools
 
             // With ConfigureAwait(false), the tuple may be built on a thread-pool thread rather
             // than the caller's context.
-            var r = await processHelper
+            var exitCode = await processHelper
                          .CheckedRun(fileName: fileName,
                                      arguments: arguments,
                                      workingFolder: workingFolder,
@@ -153,7 +149,7 @@ namespace Cyronor.Base.Tools
                           )
                          .ConfigureAwait(continueOnCapturedContext: false);
 
-            return (r, sbOut.ToString(), sbErr.ToString());
+            return (exitCode, sbOut.ToString(), sbErr.ToString());
         }
 
         /// <summary>
@@ -176,12 +172,12 @@ namespace Cyronor.Base.Tools
             using (stdout.Subscribe(onNext: logOut))
             using (stderr.Subscribe(onNext: logErr))
             {
-                var r = await proc;
-                if (isSuccess(r)) {
-                    return r;
+                var exitCode = await proc;
+                if (isSuccess(exitCode)) {
+                    return exitCode;
                 }
 
-                throw ErrorCodes.InvalidReturnCode(fileName: fileName, retCode: r);
+                throw ErrorCodes.InvalidReturnCode(fileName: fileName, retCode: exitCode);
             }
         }
     }

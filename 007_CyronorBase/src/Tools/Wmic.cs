@@ -38,7 +38,7 @@ namespace Cyronor.Base.Tools
         private string QueryWmic(string className, string name)
         {
             // wmic uses short aliases for these classes; other names are passed through as given.
-            var q = className.ToUpperInvariant() switch
+            var alias = className.ToUpperInvariant() switch
             {
                 "WIN32_OPERATINGSYSTEM" => "OS",
                 "WIN32_BASEBOARD" => "BASEBOARD",
@@ -46,7 +46,7 @@ namespace Cyronor.Base.Tools
                 "WIN32_BIOS" => "BIOS",
                 _ => className
             };
-            var args = $"{q} get {name} /format:value";
+            var args = $"{alias} get {name} /format:value";
             // Blocks on the process result.
             var (status, result, _) = _processHelper.RunWithResult("wmic", args, ".").GetAwaiter().GetResult();
             if (status != 0)

@@ -19,11 +19,11 @@ namespace Cyronor.Base.Tools
                 return target;
             }
 
-            var def = target.Root.GetDefaultNamespace();
+            var defaultNamespace = target.Root.GetDefaultNamespace();
             var namespaceManager = new XmlNamespaceManager(new NameTable());
             // XPath can't address a default namespace directly, so it is bound to the prefix
             // ftsdef; expressions must use ftsdef: for those elements.
-            namespaceManager.AddNamespace("ftsdef", def.NamespaceName);
+            namespaceManager.AddNamespace("ftsdef", defaultNamespace.NamespaceName);
             var selected = target.XPathSelectElements(xpath, namespaceManager);
             foreach (var xElement in selected)
             {
