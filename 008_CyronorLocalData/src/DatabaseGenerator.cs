@@ -10,14 +10,14 @@ namespace Cyronor.LocalData
     public class DatabaseGenerator : IDatabaseGenerator<DuDataDbContext>
     {
         /// <summary>
-        ///  Context options to be is build.
+        ///  Options for every context this generator creates.
         /// </summary>
-        private readonly DbContextOptions<DuDataDbContext> _dbDebugContextOptions;
+        private readonly DbContextOptions<DuDataDbContext> _contextOptions;
 
         /// <summary>
-        ///  File path to the forked sql lite db.
+        ///  File path to the forked SQLite db.
         /// </summary>
-        private readonly string _sqlLiteFilePath;
+        private readonly string _sqliteFilePath;
 
         /// <summary>
         /// Create a database that is replaced by a fresh copy of the input file.
@@ -28,33 +28,33 @@ namespace Cyronor.LocalData
         {
             // The copy goes into the parent of cacheFolder, not inside it: Path.GetDirectoryName
             // drops the last segment, so "C:\a\cache" puts the file in "C:\a".
-            _sqlLiteFilePath = Path.Combine(Path.GetDirectoryName(cacheFolder), Path.GetFileName(dbFile));
+            _sqliteFilePath = Path.Combine(Path.GetDirectoryName(cacheFolder), Path.GetFileName(dbFile));
             // Clearing the attributes first lets a read-only copy left by an earlier run be
             // deleted, since File.Delete throws on read-only files.
-            if (File.Exists(_sqlLiteFilePath))
+            if (File.Exists(_sqliteFilePath))
             {
                 // force read / write access.
-                File.SetAttributes(_sqlLiteFilePath, FileAttributes.Normal);
-                File.Delete(_sqlLiteFilePath);
+                File.SetAttributes(_sqliteFilePath, FileAttributes.Normal);
+                File.Delete(_sqliteFilePath);
             }
 
             // create a new db every time
-            File.Copy(dbFile, _sqlLiteFilePath, true);
+            File.Copy(dbFile, _sqliteFilePath, true);
 
             // Every context made from these options opens the forked copy, so writes never touch
             // the input file.
-            _dbDebugContextOptions = new DbContextOptionsBuilder<DuDataDbContext>().UseSqlite($"Data Source={_sqlLiteFilePath}")
+            _contextOptions = new DbContextOptionsBuilder<DuDataDbContext>().UseSqlite($"Data Source={_sqliteFilePath}")
                 .Options;
         }
 
         /// <summary>
         /// Create a context of the db.
         /// </summary>
-        /// <returns> Db context of the sql lite db </returns>
+        /// <returns> Db context of the SQLite db </returns>
         public DuDataDbContext CreateDataContext()
         {
             // Each call returns a new context; the caller owns it and must dispose it.
-            return new DuDataDbContext(_dbDebugContextOptions);
+            return new DuDataDbContext(_contextOptions);
         }
     }
 }

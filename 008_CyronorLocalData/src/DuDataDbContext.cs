@@ -49,7 +49,7 @@ namespace Cyronor.LocalData
 
         override protected void OnModelCreating(ModelBuilder modelBuilder)
         {
-            var (useBuildNumber, UseBuildNumber) = Schema;
+            var (useSeverity, useBuildNumber) = Schema;
 
             modelBuilder.Entity<DuMethodExpression>().HasKey(it => it.DuMethodExpressionId);
             modelBuilder.Entity<DuSystem>().HasKey(s => s.DuSystemId);
@@ -58,13 +58,13 @@ namespace Cyronor.LocalData
             
             // These fields are left out only when the Packages table lacks the newer columns, so
             // queries don't select them.
-            if (!useBuildNumber)
+            if (!useSeverity)
             {
                 modelBuilder.Entity<DuPackage>().Ignore(i => i.Severity);
                 modelBuilder.Entity<DuPackage>().Ignore(i => i.SeverityComment);
             }
 
-            if (!UseBuildNumber)
+            if (!useBuildNumber)
             {
                 modelBuilder.Entity<DuOperatingSystem>().Ignore(i => i.BuildNumber);
             }
@@ -91,8 +91,8 @@ namespace Cyronor.LocalData
 
         private (bool, bool) ProbeSchema()
         {
-            bool useBuildNumber = false;
-            bool UseBuildNumber;
+            bool useSeverity = false;
+            bool useBuildNumber;
 
             // Needs the connection string captured in OnConfiguring; options built without the
             // SQLite extension leave it null here.
@@ -113,14 +113,14 @@ namespace Cyronor.LocalData
                         // one, including both or neither, keeps Severity and SeverityComment
                         // mapped.
                         cmd.CommandText = @"SELECT COUNT(*) AS CNTREC FROM pragma_table_info('Packages') WHERE name='Severity' OR name='SoftwareVariantId';";
-                        useBuildNumber = ((long)cmd.ExecuteScalar()) != 1;
+                        useSeverity = ((long)cmd.ExecuteScalar()) != 1;
                     }
                 }
             }
             else
             {
                 // Non-SQLite providers are assumed to have every column.
-                useBuildNumber = true;
+                useSeverity = true;
             }
 
             if (this.Database.IsSqlite())
@@ -137,17 +137,16 @@ namespace Cyronor.LocalData
                         cmd.CommandText = @"SELECT COUNT(*) AS CNTREC FROM pragma_table_info('OperatingSystem') WHERE name='BuildNumber' OR name='OperatingSystemId';";
                         // Same rule for the OperatingSystem table: only a count of exactly one
                         // leaves BuildNumber out of the model.
-                        var res = (long)cmd.ExecuteScalar();
-                        UseBuildNumber = res != 1;
+                        useBuildNumber = ((long)cmd.ExecuteScalar()) != 1;
                     }
                 }
             }
             else
             {
-                UseBuildNumber = true;
+                useBuildNumber = true;
             }
 
-            return (useBuildNumber, UseBuildNumber);
+            return (useSeverity, useBuildNumber);
         }
 
         public DbSet<DuSystem> Systems { get; set; }

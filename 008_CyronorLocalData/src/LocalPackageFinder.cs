@@ -114,30 +114,30 @@ namespace Cyronor.LocalData
 
 		private void ProcessListeners(Action<IObserver<IDownloadedPackage>> action, List<IObserver<IDownloadedPackage>> listeners)
 		{
-			ImmutableList<IObserver<IDownloadedPackage>> l;
+			ImmutableList<IObserver<IDownloadedPackage>> listenersCopy;
 			lock (_lockObj)
 			{
 				// The list is copied under the lock so observers run outside it. Subscribing or
 				// disposing during a send affects only the next send.
-				l = ImmutableList.ToImmutableList(listeners);
+				listenersCopy = ImmutableList.ToImmutableList(listeners);
 			}
-			foreach (var x in l)
-				action(x);
+			foreach (var observer in listenersCopy)
+				action(observer);
 		}
 
 		public async Task<IDuFile> LoadDeskUpdateFileAsync(Base.DataModel.DuDeskUpdateVersionsBase duDeskUpdate, bool retrieveSetup, IAsyncProgressObject progressObject, CancellationToken cancellationToken = default)
 		{
 			var ext = retrieveSetup ? "exe" : "zip";
 			var filePath = Path.Combine("DeskUpdate_" + duDeskUpdate.Version + "." + ext);
-			var full = (await _fileSystem.EnumerateFileSystemEntries(_repoFolder, filePath, true).ConfigureAwait(false))
+			var files = (await _fileSystem.EnumerateFileSystemEntries(_repoFolder, filePath, true).ConfigureAwait(false))
 				.Select(Path.GetFullPath)
 				.Select(path => _duFileFactory.Create(path))
 				.ToArray();
-			if (full.Length == 0)
+			if (files.Length == 0)
 				throw ErrorCodes.FailedToFindDeskupdatePackage(filePath);
 			// When the recursive search finds several matches, the first in enumeration order is
 			// used.
-			return full[0];
+			return files[0];
 		}
 
 		private async Task<IDuFile> GetFileWithFullPath(IPackage packageToSearch)
