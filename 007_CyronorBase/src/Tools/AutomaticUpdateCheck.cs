@@ -33,12 +33,12 @@ namespace Cyronor.Base.Tools
             try
             {
                 using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                using RegistryKey Reg = baseKey.CreateSubKey(regKeyName);
-                if (null == Reg)
+                using RegistryKey key = baseKey.CreateSubKey(regKeyName);
+                if (null == key)
                 {
                     throw new System.Exception(@"Failed to create registry key SOFTWARE\Pelvitia\DeskUpdate");
                 }
-                Reg.SetValue(regValueName, enable ? 1 : 0);
+                key.SetValue(regValueName, enable ? 1 : 0);
             }
             catch (System.Exception e)
             {
@@ -47,19 +47,19 @@ namespace Cyronor.Base.Tools
             try
             {
                 using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                using RegistryKey Reg = baseKey.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
-                if (null == Reg)
+                using RegistryKey key = baseKey.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
+                if (null == key)
                 {
                     throw new System.Exception(@"Failed to create registry key for run");
                 }
                 if (enable)
                 {
-                    Reg.SetValue(autoRunName, _progPath);
+                    key.SetValue(autoRunName, _progPath);
 
                 }
                 else
                 {
-                    Reg.DeleteValue(autoRunName);
+                    key.DeleteValue(autoRunName);
                 }
             }
             catch (System.Exception e)

@@ -18,7 +18,7 @@ namespace Cyronor.Base.Tools
 
         public IWorkingDirectory Create()
         {
-            return new WorkingDirectory((DirectoryName)Path.Combine((string)_baseFolder, Guid.NewGuid().ToString()));
+            return new WorkingDirectory((DirectoryName)Path.Combine(_baseFolder, Guid.NewGuid().ToString()));
         }
 
         private class WorkingDirectory : IWorkingDirectory
@@ -32,14 +32,14 @@ namespace Cyronor.Base.Tools
                 // A static lock serialises the check-and-create across all instances.
                 lock (LockObj)
                 {
-                    if (!Directory.Exists((string)_directoryName))
+                    if (!Directory.Exists(_directoryName))
                     {
-                        Directory.CreateDirectory((string)_directoryName);
+                        Directory.CreateDirectory(_directoryName);
                     }
                 }
             }
 
-            public string Name => (string)_directoryName;
+            public string Name => _directoryName;
 
             /// <summary>
             /// Disposing leaves the folder and its contents on disk.
