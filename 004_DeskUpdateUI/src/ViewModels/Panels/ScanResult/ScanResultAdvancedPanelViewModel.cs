@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using Caliburn.Micro;
@@ -104,7 +105,7 @@ namespace DeskUpdate.UI.ViewModels.Panels.ScanResult
         private bool _showDownloadSize = true;
         private bool _startAllowed = true;
 
-        public ScanResultAdvancedPanelViewModel(IDataAccessSelector dataAccessSelector, System.Collections.Generic.IEnumerable<PackageEntry> packages)
+        public ScanResultAdvancedPanelViewModel(IDataAccessSelector dataAccessSelector, IEnumerable<PackageEntry> packages)
         {
             _dataAccessSelector = dataAccessSelector;
             // Critical first, then by display name; the basic panel keeps the order it was given.
@@ -145,7 +146,7 @@ namespace DeskUpdate.UI.ViewModels.Panels.ScanResult
         /// <summary>
         /// Lazy; it is enumerated when the command copies it.
         /// </summary>
-        private System.Collections.Generic.IEnumerable<IPackageNode> PackagesToInstall =>
+        private IEnumerable<IPackageNode> PackagesToInstall =>
             Packages
                 .Where(x => x.IsChecked)
                 .Select(x => x.Package);

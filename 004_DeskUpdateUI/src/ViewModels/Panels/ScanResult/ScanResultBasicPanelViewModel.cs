@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using Cyronor.Base.Abstractions;
@@ -23,7 +24,7 @@ namespace DeskUpdate.UI.ViewModels.Panels.ScanResult
         private bool _showDownloadSize = true;
 
 
-        public ScanResultBasicPanelViewModel(IDataAccessSelector dataAccessSelector, System.Collections.Generic.IEnumerable<PackageEntry> packages)
+        public ScanResultBasicPanelViewModel(IDataAccessSelector dataAccessSelector, IEnumerable<PackageEntry> packages)
         {
             _dataAccessSelector = dataAccessSelector;
             _packages = packages.ToImmutableList();
@@ -75,7 +76,7 @@ namespace DeskUpdate.UI.ViewModels.Panels.ScanResult
 
         public bool CanStartInstallation => _packages.Any(x => x.IsChecked) && _startAllowed;
 
-        private System.Collections.Generic.IEnumerable<IPackageNode> _packageTreesToInstall =>
+        private IEnumerable<IPackageNode> PackageTreesToInstall =>
             _packages
                 .Where(x => x.IsChecked)
                 .Select(x => x.Package);
@@ -87,7 +88,7 @@ namespace DeskUpdate.UI.ViewModels.Panels.ScanResult
 
             try
             {
-                OnFinished(PanelCommand.StartInstallation(_packageTreesToInstall));
+                OnFinished(PanelCommand.StartInstallation(PackageTreesToInstall));
             }
             finally
             {
