@@ -1,6 +1,6 @@
 // Stand-in for the machine that Windows reports through WMI and the device manager: one JSON file,
 // named by the environment variable DESKUPDATE_MACHINE, that describes the board, the operating
-// system, the BIOS, the power source and the devices. See stubs/sample/machine.json.
+// system, the BIOS, the processor, the power source and the devices. See stubs/sample/machine.json.
 using System;
 using System.IO;
 using Newtonsoft.Json.Linq;

@@ -2,7 +2,8 @@
  * Stand-in for the Windows DLLs that the project P/Invokes (kernel32 and, later, wintrust, newdev,
  * user32 and advapi32), built as libwinstubs.so and mapped to those DLL names by the dllmaps in
  * Cyronor.*.dll.config. Each function does its work on this machine or from the machine
- * description that DESKUPDATE_MACHINE names.
+ * description that DESKUPDATE_MACHINE names; what the project reads of the Windows machine itself
+ * (its processor, its power source) comes from that description alone.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -10,7 +11,6 @@
 #include <string.h>
 #include <strings.h>
 #include <unistd.h>
-#include <sys/utsname.h>
 #include <sys/wait.h>
 #include <spawn.h>
 
@@ -42,21 +42,6 @@ typedef struct {
 static uint32_t last_error;
 
 uint32_t GetLastError(void) { return last_error; }
-
-/* This machine's own processor: PROCESSOR_ARCHITECTURE_AMD64 9, INTEL 0, ARM64 12, ARM 5. */
-void GetNativeSystemInfo(SYSTEM_INFO *info)
-{
-    struct utsname name;
-    memset(info, 0, sizeof *info);
-    uname(&name);
-    if (strcmp(name.machine, "x86_64") == 0) info->wProcessorArchitecture = 9;
-    else if (strcmp(name.machine, "aarch64") == 0) info->wProcessorArchitecture = 12;
-    else if (strncmp(name.machine, "arm", 3) == 0) info->wProcessorArchitecture = 5;
-    else info->wProcessorArchitecture = 0;
-    info->dwPageSize = (uint32_t)sysconf(_SC_PAGESIZE);
-    info->dwAllocationGranularity = 65536;
-    info->dwNumberOfProcessors = (uint32_t)sysconf(_SC_NPROCESSORS_ONLN);
-}
 
 /* Reads the whole machine description, or returns NULL. */
 static char *read_machine(void)
@@ -90,6 +75,26 @@ static int json_string(const char *text, const char *key, char *value, size_t si
     memcpy(value, p, end - p);
     value[end - p] = 0;
     return 1;
+}
+
+/*
+ * The machine description's "Processor": x86 is PROCESSOR_ARCHITECTURE_INTEL 0, AMD64 9, ARM64 12;
+ * no description or no such value is PROCESSOR_ARCHITECTURE_UNKNOWN 0xFFFF.
+ */
+void GetNativeSystemInfo(SYSTEM_INFO *info)
+{
+    char *machine = read_machine();
+    char processor[32] = "";
+    memset(info, 0, sizeof *info);
+    info->wProcessorArchitecture = 0xFFFF;
+    if (machine && json_string(machine, "Processor", processor, sizeof processor)) {
+        if (strcmp(processor, "x86") == 0) info->wProcessorArchitecture = 0;
+        else if (strcmp(processor, "AMD64") == 0) info->wProcessorArchitecture = 9;
+        else if (strcmp(processor, "ARM64") == 0) info->wProcessorArchitecture = 12;
+    }
+    free(machine);
+    info->dwPageSize = (uint32_t)sysconf(_SC_PAGESIZE);
+    info->dwAllocationGranularity = 65536;
 }
 
 /* The machine description's "PowerSource": "Battery" means on battery, anything else on AC. */
